@@ -26,7 +26,7 @@ public class IoCContainer
         builder.RegisterType<NavigationService>().As<INavigationService>().SingleInstance();
 
         // The client gets the base address and one shared HttpClient for the whole app lifetime.
-        builder.RegisterType<WeldaVioClient>().As<IWeldaVioClient>().WithParameter(new TypedParameter(typeof(string), "https://quotes.example"))
+        builder.RegisterType<WeldaVioClient>().As<IWeldaVioClient>().WithParameter(new TypedParameter(typeof(string), AppSettings.ApiUrl))
             .WithParameter(new TypedParameter(typeof(HttpClient), new HttpClient())).SingleInstance();
 
         builder.RegisterType<ContactUsViewModel>();

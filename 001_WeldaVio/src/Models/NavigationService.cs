@@ -7,7 +7,6 @@ using WeldaVio.ViewModels.Main;
 using WeldaVio.Views;
 using WeldaVio.Views.MainPage;
 using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using WeldaVio.SDK;

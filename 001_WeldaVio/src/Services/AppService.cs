@@ -1,22 +1,18 @@
-using PreciousMetals.Core.Models;
-using WeldaVio.Core;
+using WeldaVio.Models;
+using WeldaVio.SDK;
 using Autofac;
 
 namespace WeldaVio.Services
 {
     public class AppService
     {
-        private WeldaVioApi _api;
-        public WeldaVioApi GetPreciousMetalsApi()
+        private IWeldaVioClient _api;
+        public IWeldaVioClient GetPreciousMetalsApi()
         {
-           // Caches the first resolved client so later calls reuse it; a container is built and
-           // disposed only on that first call.
+           // Caches the first resolved client so later calls reuse it.
            if(_api == null)
             {
-                using (IContainer  container = Core.Container.Container.Build())
-                {
-                    _api = container.Resolve<WeldaVioApi>();
-                }
+                _api = IoCContainer.Container.Resolve<IWeldaVioClient>();
             }
             return _api;
         }

@@ -2,7 +2,6 @@ using Autofac;
 using WeldaVio.Models;
 using WeldaVio.ViewModels;
 using Syncfusion.XForms.Buttons;
-using Syncfusion.XForms.Graphics;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -34,7 +34,7 @@ namespace WeldaVio.ViewModels.Main
         private ObservableCollection<Alert> alertItems;
 
         private ObservableCollection<RssFeedItem> newsItems;
-        private static readonly string RssFeedUrl = "https://news.kitco.com/rss/kitconewsfeed.xml";
+        private static readonly string RssFeedUrl = AppSettings.NewsUrl;
 
         private ObservableCollection<Rate> rates;
 
@@ -167,7 +167,7 @@ namespace WeldaVio.ViewModels.Main
             });
 
 
-            string _hubUrl = $"https://prices.example/updateshub";
+            string _hubUrl = AppSettings.HubUrl;
             _hubConnection = new HubConnectionBuilder()
                     .WithUrl(_hubUrl)
                     .WithAutomaticReconnect().Build();
@@ -194,7 +194,7 @@ namespace WeldaVio.ViewModels.Main
                                 // The chart task is started without awaiting it, so the price
                                 // handler returns immediately and no chart failure can reach this
                                 // catch.
-                                _ = symbol.RunChartCandleTaskAsync(_weldaVioClient);
+                                symbol.RunChartCandleTaskAsync(_weldaVioClient);
                             }
                             else
                             {
@@ -725,7 +725,7 @@ namespace WeldaVio.ViewModels.Main
                     ItemsDictionary.TryAdd(symbol.Id, symbol);
 
 
-                    _ = symbol.RunChartCandleTaskAsync(_weldaVioClient);
+                    symbol.RunChartCandleTaskAsync(_weldaVioClient);
                 }
             }
             catch (ApiException<OperationResult> ex)

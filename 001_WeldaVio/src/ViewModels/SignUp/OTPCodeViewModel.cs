@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using WeldaVio.Interfaces;
 using WeldaVio.Models;
-using WeldaVio.Resources.Strings;
 using WeldaVio.SDK;
 using WeldaVio.Views;
 

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using PhoneNumbers;
 using WeldaVio.Interfaces;
 using WeldaVio.Models;
-using WeldaVio.Resources.Strings;
 using WeldaVio.SDK;
 using WeldaVio.Views;
 using WeldaVio.Views.MainPage;

@@ -6,7 +6,6 @@ using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using WeldaVio.Interfaces;
 using WeldaVio.Models;
-using WeldaVio.Resources.Strings;
 using WeldaVio.SDK;
 using WeldaVio.Views;
 using WeldaVio.Views.About;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using WeldaVio.Interfaces;
-using WeldaVio.Resources.Strings;
 using WeldaVio.SDK;
 
 namespace WeldaVio.ViewModels.SignUp

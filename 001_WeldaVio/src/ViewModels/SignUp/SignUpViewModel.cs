@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using WeldaVio.Constants;
 using WeldaVio.Interfaces;
 using WeldaVio.Models;
 using WeldaVio.SDK;
@@ -15,7 +14,6 @@ using WeldaVio.Views;
 using WeldaVio.Views.About;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
-using Plugin.FirebasePushNotification;
 using PhoneNumbers;
 
 

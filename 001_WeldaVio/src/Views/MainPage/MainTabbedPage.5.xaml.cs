@@ -6,30 +6,8 @@ namespace WeldaVio.Views.MainPage
 {
     public partial class MainTabbedPage : TabbedPage
     {
-        public MainTabbedPage()
-        {
-            InitializeComponent();
-
-            // Only tablets get the extra home tab; phones show just the tabs declared in XAML.
-            if (AppData.IsTablet)
-            {
-                Title = "Tabbed Page";
-                Children.Add(CreateTablet());
-            }
-
-            rightImage = new Image
-            {
-                BackgroundColor = Color.Transparent,
-                Source = "delete",
-                HeightRequest = 30,
-                WidthRequest = 30,
-                Aspect = Aspect.AspectFit
-            };
-        }
-
         private protected SfListView TabletListView;
         private protected BottomTabletPage BottomTabletPage;
-        private readonly Image rightImage;
 
         private protected NavigationPage CreateTablet()
         {
@@ -39,8 +17,8 @@ namespace WeldaVio.Views.MainPage
             {
                 Title = "Analytical Cell",
                 Icon = "home.png",
-                BarBackgroundColor = (Application.Current as App)?.GetResourceValue<Color>("PrimaryTabColor"),
-                BarTextColor = (Application.Current as App)?.GetResourceValue<Color>("UnselectedTabItemColor")
+                BarBackgroundColor = (Application.Current as App)?.GetResourceValue<Color>("PrimaryTabColor") ?? Color.Default,
+                BarTextColor = (Application.Current as App)?.GetResourceValue<Color>("UnselectedTabItemColor") ?? Color.Default
             };
         }
 

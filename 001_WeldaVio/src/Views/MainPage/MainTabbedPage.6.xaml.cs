@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace WeldaVio.Views.MainPage
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MainTabbedPage : TabbedPage
 	{
 		/// <summary>

@@ -22,7 +22,7 @@ namespace WeldaVio.Views.MainPage {
                 // only within this row and the same name can repeat across rows without clashing.
                 Xamarin.Forms.Internals.NameScope nameScope = new Xamarin.Forms.Internals.NameScope();
                 Xamarin.Forms.Internals.NameScope.SetNameScope(frame, nameScope);
-                nameScope.RegisterName("Chart", chart);
+                ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("Chart", chart);
                 // StyleId is filled from the registered name only when nothing set it already, so
                 // an earlier explicit StyleId is kept.
                 if ((chart.StyleId == null)) {

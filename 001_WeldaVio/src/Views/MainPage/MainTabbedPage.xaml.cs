@@ -5,7 +5,6 @@ using System;
 using WeldaVio.ViewModels.Main;
 using WeldaVio.Models;
 using System.Linq;
-using WeldaVio.Controls;
 using Xamarin.Essentials;
 using System.Threading.Tasks;
 using Syncfusion.ListView.XForms;
@@ -16,22 +15,19 @@ using WeldaVio.SDK;
 using Autofac;
 using Color = Xamarin.Forms.Color;
 using IContainer = Autofac.IContainer;
+using Alert = WeldaVio.Models.Alert;
 using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
 using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 using System.ComponentModel;
-using Xamarin.CommunityToolkit.UI.Views;
 using System.Timers;
 using static Microsoft.AspNetCore.SignalR.Client.HubConnection;
 using System.Resources;
-using Microsoft.AppCenter.Crashes;
 using Syncfusion.SfNumericUpDown.XForms;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using WeldaVio.Views.Alerts;
 using WeldaVio.Interfaces;
-using Microsoft.AppCenter.Analytics;
-using WeldaVio.Mobile;
 
 namespace WeldaVio.Views.MainPage;
 
@@ -48,11 +44,25 @@ public partial class MainTabbedPage : TabbedPage
 
         BindingContext = IoCContainer.Container.Resolve<MainViewModel>();
 
+        // The rows are built by the template pieces beside this file.
+        RateslistView.ItemTemplate = CreateCenteredLabelTemplate();
+        SymbolslistView.HeaderTemplate = new DataTemplate(LoadDataTemplate);
+        SymbolslistView.ItemTemplate = new DataTemplate(() => new aw().LoadDataTemplate());
+        AlertslistView.ItemTemplate = new DataTemplate(() => new AlertItemTemplate().LoadDataTemplate());
+        AlertslistView.RightSwipeTemplate = DeleteTemplate;
+        NewslistView.ItemTemplate = CreateItemTemplate();
+
         switchDarkMode.IsOn = AppPreferencesManager.GetTheme() == AppTheme.Dark;
         switchBiometricLogin.IsOn = AppPreferencesManager.BiometricLogin;
 
         CurrentPageChanged += OnCurrentPageChanged;
 
+        // Only tablets get the extra home tab; phones show just the tabs declared in XAML.
+        if (AppData.IsTablet)
+        {
+            Title = "Tabbed Page";
+            Children.Add(CreateTablet());
+        }
     }
     public MainViewModel MainViewModel => BindingContext as MainViewModel;
     protected override bool OnBackButtonPressed()

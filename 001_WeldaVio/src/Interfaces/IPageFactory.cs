@@ -1,0 +1,9 @@
+using System;
+using Xamarin.Forms;
+
+namespace WeldaVio.Interfaces;
+
+public interface IPageFactory
+{
+    Page ResolveByType(Type pageType);
+}
