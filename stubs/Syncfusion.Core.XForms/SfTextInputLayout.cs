@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion's SfTextInputLayout (Syncfusion.Core.XForms, a paid licence): a plain
 // Xamarin.Forms layout showing the hint, the input view and, while HasError is set, the error text.
+using System;
 using Xamarin.Forms;
 
 namespace Syncfusion.XForms.TextInputLayout
@@ -59,9 +60,8 @@ namespace Syncfusion.XForms.TextInputLayout
             get => inputView;
             set
             {
-                Children.Remove(inputView);
+                Replace(inputView, value, 1);
                 inputView = value;
-                Children.Insert(1, value);
             }
         }
 
@@ -70,10 +70,16 @@ namespace Syncfusion.XForms.TextInputLayout
             get => trailingView;
             set
             {
-                Children.Remove(trailingView);
+                Replace(trailingView, value, Children.Count);
                 trailingView = value;
-                Children.Add(value);
             }
+        }
+
+        void Replace(View old, View view, int index)
+        {
+            if (old != null)
+                Children.Remove(old);
+            Children.Insert(Math.Min(index, Children.Count), view);
         }
 
         public string HelperText { get; set; }

@@ -144,7 +144,8 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
 
     /// <summary>
     /// Runs one command on the last printed screen: tap N, type N TEXT, pick N VALUE, toggle N,
-    /// swipe N, tab N, back, action. N is a number shown on the screen or a text that its line holds.
+    /// swipe N, tab N, back, action. N is a number shown on the screen or a text that its line holds
+    /// (one word for type and pick).
     /// </summary>
     public async Task DoAsync(string command)
     {
@@ -152,15 +153,16 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
         if (words.Length == 0)
             return;
         var rest = words.Length > 2 ? words[2] : "";
+        var reference = words[0] is "tap" or "toggle" or "swipe" ? command.Trim().Split(' ', 2)[1] : words.ElementAtOrDefault(1);
         await Loop.RunAsync(() =>
         {
             switch (words[0])
             {
-                case "tap": Find(words[1]).Tap?.Invoke(); break;
-                case "type": Find(words[1]).Type?.Invoke(rest); break;
-                case "pick": Find(words[1]).Pick?.Invoke(rest); break;
-                case "toggle": Find(words[1]).Toggle?.Invoke(); break;
-                case "swipe": Find(words[1]).Swipe?.Invoke(); break;
+                case "tap": Find(reference).Tap?.Invoke(); break;
+                case "type": Find(reference).Type?.Invoke(rest); break;
+                case "pick": Find(reference).Pick?.Invoke(rest); break;
+                case "toggle": Find(reference).Toggle?.Invoke(); break;
+                case "swipe": Find(reference).Swipe?.Invoke(); break;
                 case "tab":
                     var tabs = (TabbedPage)Screen.ShownPage(App.MainPage);
                     tabs.CurrentPage = tabs.Children[int.Parse(words[1])];

@@ -16,7 +16,7 @@ public static class CountryUtils
         var lstCountryNames = new List<RegionInfo>();
         foreach (var getCultureInfo in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
         {
-            var r = new RegionInfo(getCultureInfo.LCID);
+            var r = new RegionInfo(getCultureInfo.Name);
             if (!lstCountryNames.Any(p => p.Name == r.Name))
             {
                 lstCountryNames.Add(r);
