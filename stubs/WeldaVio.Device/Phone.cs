@@ -17,7 +17,6 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
 {
     readonly Action<string> print;
     Page shownPage;
-    Screen lastScreen = new();
     TaskCompletionSource<string> pendingAnswer;
     string[] pendingOptions;
 
@@ -41,30 +40,22 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
 
     public bool AwaitsAnswer => pendingAnswer != null;
 
+    public Screen LastScreen { get; private set; } = new();
+
+    /// <summary>
+    /// Starts the app; the first start also sets the platform going. A later start is the app
+    /// started again on the same phone.
+    /// </summary>
     public async Task StartAsync()
     {
         var idiom = Environment.GetEnvironmentVariable("WELDAVIO_IDIOM") == "Tablet" ? TargetIdiom.Tablet : TargetIdiom.Phone;
         await Loop.RunAsync(() =>
         {
-            Xamarin.Forms.Device.PlatformServices = new PlatformServices(Loop);
-            Xamarin.Forms.Device.Info = new PhoneInfo();
+            if (App == null)
+                StartPlatform();
             Xamarin.Forms.Device.SetIdiom(idiom);
-            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-            DependencyService.RegisterSingleton<IPostNotificationPermissionService>(this);
-            CrossFingerprint.Current = this;
-            if (string.IsNullOrEmpty(AppPreferencesManager.FCMToken))
-                AppPreferencesManager.FCMToken = Guid.NewGuid().ToString("N");
-
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, async (page, alert) =>
-                alert.SetResult(await AskAsync($"{alert.Title}: {alert.Message}", new[] { alert.Accept, alert.Cancel }.Where(o => o != null).ToArray()) == alert.Accept));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, async (page, sheet) =>
-                sheet.SetResult(await AskAsync(sheet.Title, sheet.Buttons.Append(sheet.Cancel).Where(o => o != null).ToArray())));
-            MessagingCenter.Subscribe<VisualElement, SnackBarOptions>(this, SnackBarExtensions.SnackBarMessage, (element, snackBar) =>
-            {
-                SnackBars.Add(snackBar);
-                var actions = string.Concat(snackBar.Actions.Select(a => $"  ({a.Text}: say action)"));
-                print($"[snack bar] {snackBar.MessageOptions?.Message}{actions}");
-            });
+            SnackBars.Clear();
+            shownPage = null;
 
             App = new App();
             Enable(App);
@@ -75,6 +66,28 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
             navigation.PoppedToRoot += (s, e) => ShowTop();
             ShowTop();
             return true;
+        });
+    }
+
+    void StartPlatform()
+    {
+        Xamarin.Forms.Device.PlatformServices = new PlatformServices(Loop);
+        Xamarin.Forms.Device.Info = new PhoneInfo();
+        DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+        DependencyService.RegisterSingleton<IPostNotificationPermissionService>(this);
+        CrossFingerprint.Current = this;
+        if (string.IsNullOrEmpty(AppPreferencesManager.FCMToken))
+            AppPreferencesManager.FCMToken = Guid.NewGuid().ToString("N");
+
+        MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, async (page, alert) =>
+            alert.SetResult(await AskAsync($"{alert.Title}: {alert.Message}", new[] { alert.Accept, alert.Cancel }.Where(o => o != null).ToArray()) == alert.Accept));
+        MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, async (page, sheet) =>
+            sheet.SetResult(await AskAsync(sheet.Title, sheet.Buttons.Append(sheet.Cancel).Where(o => o != null).ToArray())));
+        MessagingCenter.Subscribe<VisualElement, SnackBarOptions>(this, SnackBarExtensions.SnackBarMessage, (element, snackBar) =>
+        {
+            SnackBars.Add(snackBar);
+            var actions = string.Concat(snackBar.Actions.Select(a => $"  ({a.Text}: say action)"));
+            print($"[snack bar] {snackBar.MessageOptions?.Message}{actions}");
         });
     }
 
@@ -132,8 +145,8 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
             {
                 try
                 {
-                    lastScreen = Screen.Of(App.MainPage);
-                    return lastScreen.ToString();
+                    LastScreen = Screen.Of(App.MainPage);
+                    return LastScreen.ToString();
                 }
                 catch (InvalidOperationException) when (attempt < 3)
                 {
@@ -186,8 +199,8 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
 
     Target Find(string reference) =>
         int.TryParse(reference, out var n)
-            ? lastScreen.Targets[n - 1]
-            : lastScreen.Targets.First(t => t.Text.Contains(reference, StringComparison.OrdinalIgnoreCase));
+            ? LastScreen.Targets[n - 1]
+            : LastScreen.Targets.First(t => t.Text.Contains(reference, StringComparison.OrdinalIgnoreCase));
 
     public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(FingerprintAvailable);
 
