@@ -110,7 +110,7 @@ public partial class Program
                 store.SendCode(user, bySms: false);
                 return Results.Ok(new LoginOperationResult
                 {
-                    IsSucceeded = false, RequiresTwoFactor = true, Message = $"A code was sent to {user.Email}",
+                    IsSucceeded = true, RequiresTwoFactor = true, Message = $"A code was sent to {user.Email}",
                 });
             }
         });

@@ -85,7 +85,7 @@ public sealed class AppSession
 
     public Task<string> ScreenAsync() => Phone.ScreenAsync();
 
-    public T Shown<T>() where T : Page => Phone.Loop.RunAsync(() => Screen.ShownPage(Phone.App.MainPage)).Result as T;
+    public T Shown<T>() where T : Page => Screen.ShownPage(Phone.App.MainPage) as T;
 
     /// <summary>
     /// Waits, up to ten seconds, until the screen holds the text.

@@ -41,4 +41,201 @@ public class JobTests
         await app.DoAsync("action");
         await app.WaitForAsync("Let’s Sign In");
     }
+
+    [Fact]
+    public async Task Contact_page_dials_opens_whatsapp_copies_the_e_mail_and_goes_back()
+    {
+        var app = await AppSession.StartAsync();
+        await app.TapAsync("<logo_dark>");
+        await app.WaitForAsync("Contact us");
+
+        await app.TapAsync("+971 (50) 000");
+        await app.TapAsync("+971 (4) 000 0002");
+        await app.TapAsync("+971 (50) 000 0001");
+        await app.TapAsync("info@appmaker.example");
+        await app.WaitForAsync("[dialer] dials +971500000001");
+        Assert.Contains("[dialer] dials +97140000002", app.Log);
+        Assert.Contains("[browser] opens https://api.whatsapp.com/send?phone=971500000001", app.Log);
+        Assert.Contains("[clipboard] holds info@appmaker.example", app.Log);
+
+        await app.TapAsync("<back_light>");
+        await app.WaitForAsync("(Guest Mode)");
+    }
+
+    static async Task<string> SignUpAsync(AppSession app)
+    {
+        var email = $"new{Guid.NewGuid():N}@example.com";
+        await app.TapAsync("(Sign Up)");
+        await app.WaitForAsync("Getting Started");
+        await app.TypeAsync("Full Name", "Ann Lee");
+        await app.TypeAsync("Email Address", email);
+        await app.PickAsync("Country", "United Kingdom");
+        await app.TypeAsync("Phone number", "+44 20 7946 0958");
+        await app.TypeAsync("Password", "secret123");
+        await app.DoAsync("toggle [ ]");
+        await app.TapAsync("(Sign Up)");
+        await app.WaitForAsync("Enter 4-digit code we just sent to you, +44 20 7946 0958");
+        return email;
+    }
+
+    [Fact]
+    public async Task Sign_up_checks_the_form_registers_and_asks_for_the_code()
+    {
+        var app = await AppSession.StartAsync();
+        await app.TapAsync("(Sign Up)");
+        await app.TapAsync("Terms of Service");
+        await app.TapAsync("Privacy Policy");
+        await app.WaitForAsync("[browser] opens https://priceapp.example/policy.html");
+        Assert.Contains("[browser] opens https://priceapp.example/terms.html", app.Log);
+        await app.TapAsync("<back_light>");
+
+        var email = await SignUpAsync(app);
+        var user = app.User(email);
+        Assert.Equal("United Kingdom", user.Country);
+        Assert.False(user.Confirmed);
+        Assert.Contains($"[sms to +44 20 7946 0958] Your WeldaVio code is {user.Code}", app.Log);
+    }
+
+    [Fact]
+    public async Task Sign_up_code_confirms_the_account_saves_the_credentials_and_returns_to_the_start()
+    {
+        var app = await AppSession.StartAsync();
+        var email = await SignUpAsync(app);
+
+        var firstCode = app.User(email).Code;
+        await app.TapAsync("(Resend Code)");
+        await app.WaitForAsync("OTP Sent Successfully! Please check your mobile");
+        Assert.NotEqual(firstCode, app.User(email).Code);
+
+        await app.TypeCodeAsync(app.User(email).Code);
+        await app.TapAsync("(Continue)");
+        await app.WaitForAsync("Registration Successful");
+        Assert.True(app.User(email).Confirmed);
+        Assert.Equal(email, AppPreferencesManager.Username);
+        Assert.Equal("secret123", AppPreferencesManager.Password);
+        Assert.True(AppPreferencesManager.RememberMe);
+
+        await app.TapAsync("(Continue)");
+        await app.WaitForAsync("(Guest Mode)");
+    }
+
+    [Fact]
+    public async Task Sign_in_with_remember_me_opens_the_main_page_with_the_user_and_keeps_the_token()
+    {
+        var app = await AppSession.StartAsync();
+        var email = await app.NewUserAsync();
+        await app.SignInAsync(email, rememberMe: true);
+
+        await app.WaitForAsync("XAUUSD");
+        var main = app.Shown<MainTabbedPage>();
+        Assert.Equal(app.User(email).Id, main.MainViewModel.ApplicationUser.Id);
+        Assert.False(main.MainViewModel.GuestMode);
+        Assert.Equal(email, AppPreferencesManager.Username);
+        Assert.Same(app.User(email), app.Store.Tokens[AppPreferencesManager.Token]);
+    }
+
+    [Fact]
+    public async Task Two_factor_sign_in_asks_for_the_code_resends_it_and_verifies_it()
+    {
+        var app = await AppSession.StartAsync();
+        var email = await app.NewUserAsync(twoFactor: true);
+        await app.SignInAsync(email);
+        await app.WaitForAsync($"A code was sent to {email}");
+
+        var firstCode = app.User(email).Code;
+        await app.TapAsync("(Resend Code)");
+        await app.WaitForAsync("OTP Sent Successfully! Please check your email");
+        Assert.NotEqual(firstCode, app.User(email).Code);
+
+        await app.TypeCodeAsync(app.User(email).Code);
+        await app.TapAsync("(Continue)");
+        await app.WaitForAsync("XAUUSD");
+        Assert.Equal(app.User(email).Id, app.Shown<MainTabbedPage>().MainViewModel.ApplicationUser.Id);
+        Assert.Same(app.User(email), app.Store.Tokens[AppPreferencesManager.Token]);
+    }
+
+    [Fact]
+    public async Task Sign_in_page_fills_remembered_credentials_only_after_the_fingerprint()
+    {
+        void Remembered()
+        {
+            AppPreferencesManager.RememberMe = true;
+            AppPreferencesManager.Username = "ann@example.com";
+            AppPreferencesManager.Password = "secret123";
+            AppPreferencesManager.BiometricLogin = true;
+        }
+
+        var app = await AppSession.StartAsync(Remembered, new() { ["Fingerprint"] = "touch" });
+        await app.TapAsync("(Sign In)");
+        var screen = await app.WaitForAsync("Email Address: [ann@example.com]");
+        Assert.Contains("Password: [*********]", screen);
+
+        app = await AppSession.StartAsync(Remembered, new() { ["Fingerprint"] = "cancel" });
+        await app.TapAsync("(Sign In)");
+        screen = await app.WaitForAsync("Biometric authentication failed");
+        Assert.Contains("Email Address: [ann@example.com]", screen);
+        Assert.Contains("Password: []", screen);
+    }
+
+    [Fact]
+    public async Task Auto_login_uses_the_stored_token_and_a_refused_token_goes_home()
+    {
+        var app = await AppSession.StartAsync();
+        var email = await app.NewUserAsync();
+        var token = (await app.Client.AuthenticateAsync(new SDK.LoginModel { Email = email, Password = "secret123" })).TokenResult.Token;
+
+        app = await AppSession.StartAsync(() =>
+        {
+            AppPreferencesManager.RememberMe = true;
+            AppPreferencesManager.Token = token;
+            AppPreferencesManager.BiometricLogin = true;
+        }, new() { ["Fingerprint"] = "touch" });
+        await app.Until(() => app.Shown<MainTabbedPage>()?.MainViewModel.ApplicationUser?.Id == app.User(email).Id, "the silent login");
+
+        app = await AppSession.StartAsync(() =>
+        {
+            AppPreferencesManager.RememberMe = true;
+            AppPreferencesManager.Token = "not-a-token";
+        });
+        await app.WaitForAsync("The session has expired, please sign in again");
+        await app.WaitForAsync("(Guest Mode)");
+        Assert.IsType<WelcomePage>(app.Phone.App.MainPage.Navigation.NavigationStack.Single());
+    }
+
+    [Fact]
+    public async Task Password_recovery_by_e_mail_and_by_phone_resets_the_password()
+    {
+        var app = await AppSession.StartAsync();
+        var email = await app.NewUserAsync();
+        await app.TapAsync("(Sign In)");
+        await app.TapAsync("(Forgot your password?)");
+        await app.TapAsync("(Email Address)");
+        await app.TypeAsync("Email Address", email);
+        await app.TapAsync("(Send OTP Code)");
+        await app.WaitForAsync($"Enter 4-digit code we just sent to you, {email}");
+
+        await app.TypeCodeAsync(app.User(email).Code);
+        await app.TypeAsync("New Password", "changed123");
+        await app.TapAsync("(Continue)");
+        await app.WaitForAsync("The password has been reset successfully");
+        await app.WaitForAsync("(Guest Mode)");
+        Assert.Equal("changed123", app.User(email).Password);
+
+        var phone = app.User(email).PhoneNumber;
+        await app.TapAsync("(Sign In)");
+        await app.TapAsync("(Forgot your password?)");
+        await app.TapAsync("(Phone Number)");
+        await app.TypeAsync("Phone number", phone);
+        await app.TapAsync("(Send OTP Code)");
+        await app.WaitForAsync($"Enter 4-digit code we just sent to you, {phone}");
+        var firstCode = app.User(email).Code;
+        await app.TapAsync("(Resend Code)");
+        await app.Until(() => app.User(email).Code != firstCode, "a new code");
+
+        await app.TypeCodeAsync(app.User(email).Code);
+        await app.TypeAsync("New Password", "again12345");
+        await app.TapAsync("(Continue)");
+        await app.WaitForAsync("The password has been reset successfully");
+        Assert.Equal("again12345", app.User(email).Password);
+    }
 }
