@@ -35,6 +35,9 @@ namespace WeldaVio
         public void ChangeTheTheme(AppTheme theme)
         {
             Resources.MergedDictionaries.Clear();
+            // Merged on its own too: the indexer that the code reads colours with does not look
+            // into a theme's Source.
+            Resources.MergedDictionaries.Add(new DefaultTheme());
             Resources.MergedDictionaries.Add(theme == AppTheme.Dark ? new DarkTheme() : (ResourceDictionary)new LightTheme());
         }
 

@@ -7,7 +7,7 @@ namespace WeldaVio
     public partial class DarkTheme : ResourceDictionary
     {
         /// <summary>
-        /// LightTheme's keys in dark colours and icons, on top of DefaultTheme.xaml.
+        /// LightTheme's keys in dark colours and icons.
         /// </summary>
         public DarkTheme()
         {

@@ -238,4 +238,202 @@ public class JobTests
         await app.WaitForAsync("The password has been reset successfully");
         Assert.Equal("again12345", app.User(email).Password);
     }
+
+    static SDK.Item Item(AppSession app, string name) => app.Store.Items.First(i => i.Name == name);
+
+    [Fact]
+    public async Task Quotes_load_convert_follow_live_prices_and_filter()
+    {
+        var app = await AppSession.StartAsync();
+        await app.TapAsync("(Guest Mode)");
+        await app.WaitForAsync("XPTUSD");
+        var main = app.Shown<MainTabbedPage>().MainViewModel;
+        var gold = main.SymbolItems.Single(s => s.Name == "XAUUSD");
+        await app.Until(() => gold.SimpleChartData.Count > 0, "the mini chart");
+
+        var bid = Item(app, "XAUUSD").Bid + 5;
+        await app.QuoteAsync("XAUUSD", bid, bid + 0.5);
+        await app.WaitForAsync(bid.ToString("N2"));
+        Assert.Equal((Color)app.Phone.App.Resources["GreenMWColor"], gold.ChangeBidColor);
+        await app.QuoteAsync("XAUUSD", bid - 1, bid - 0.5);
+        await app.Until(() => gold.ChangeBidColor == (Color)app.Phone.App.Resources["RedMWColor"], "the fall colour");
+
+        var symbol = $"X{Guid.NewGuid():N}"[..7].ToUpperInvariant();
+        await app.QuoteAsync(symbol, 1010.5, 1012.5);
+        await app.WaitForAsync(symbol);
+
+        await app.TapAsync("AED");
+        await app.WaitForAsync(Item(app, "XAUUSD").Prices.Single(p => p.RateId == 2).Bid.ToString("N2"));
+        Assert.Equal(Math.Round(gold.FinancialData[0].Close * 3.6725, 2), gold.ConvertedFinancialData[0].Close);
+
+        await app.TypeAsync("Search", "xag");
+        var screen = await app.ScreenAsync();
+        Assert.Contains("XAGUSD", screen);
+        Assert.DoesNotContain("XAUUSD", screen);
+    }
+
+    [Fact]
+    public async Task Symbol_tap_opens_the_chart_or_the_details_with_picker_chart_and_help()
+    {
+        var app = await AppSession.StartAsync(answers: new() { ["XAUUSD"] = "Chart" });
+        await app.TapAsync("(Guest Mode)");
+        await app.WaitForAsync("XAUUSD");
+        await app.TapAsync("XAUUSD");
+        var screen = await app.WaitForAsync("<tab 1: Chart *>");
+        Assert.Contains("symbol=XAUUSD", screen);
+
+        app.Answer(new() { ["XAUUSD"] = "Details" });
+        await app.DoAsync("tab 0");
+        await app.TapAsync("XAUUSD");
+        screen = await app.WaitForAsync("Gold, US dollars per troy ounce");
+        Assert.Matches(@"<chart: [1-9]\d* points>", screen);
+
+        await app.PickAsync(": XAUUSD", "XAGUSD");
+        await app.WaitForAsync("Silver, US dollars per troy ounce");
+        await app.TapAsync("(Help on WhatsApp)");
+        await app.WaitForAsync("[browser] opens https://api.whatsapp.com/send?phone=971500000000&text=I%20want%20help%20about%20XAGUSD");
+    }
+
+    [Fact]
+    public async Task Alerts_are_created_hit_updated_and_deleted_in_step_with_the_server()
+    {
+        var app = await AppSession.StartAsync(answers: new() { ["XAUUSD"] = "Create Alert" });
+        var email = await app.NewUserAsync();
+        var userId = app.User(email).Id;
+        await app.SignInAsync(email);
+        await app.WaitForAsync("XAUUSD");
+        await app.DoAsync("tab 2");
+        await app.DoAsync("tab 0");
+
+        var threshold = Math.Round(Item(app, "XAUUSD").Ask + 10);
+        await app.TapAsync("XAUUSD");
+        await app.WaitForAsync("=== New Alert ===");
+        await app.PickAsync("Condition", "Ask greater than");
+        await app.TypeAsync("Condition", threshold.ToString());
+        await app.TapAsync("(Create Alert)");
+        await app.WaitForAsync("Alert created successfully!");
+        var alert = app.Store.Alerts.Single(a => a.UserId == userId);
+        Assert.Equal(threshold, alert.Threshold);
+        await app.DoAsync("tab 2");
+        await app.WaitForAsync($"Ask greater than {threshold} USD");
+
+        await app.QuoteAsync("XAUUSD", threshold + 1, threshold + 2);
+        await app.WaitForAsync($"Alert Hit: Ask greater than {threshold} USD");
+        Assert.Contains("[speaker] plays", app.Log);
+        Assert.Contains("[vibrator] vibrates for 2 s", app.Log);
+        Assert.False(alert.IsActive);
+        await app.WaitForAsync("Hit at");
+
+        await app.TapAsync("Ask greater than");
+        await app.WaitForAsync("=== Update Alert ===");
+        await app.TypeAsync("Condition", (threshold + 50).ToString());
+        await app.TapAsync("(Update Alert)");
+        await app.WaitForAsync($"Ask greater than {threshold + 50} USD");
+        Assert.True(alert.IsActive);
+
+        await app.DoAsync("swipe Ask greater than");
+        await app.TapAsync("<delete>");
+        await app.WaitForAsync("Alert deleted successfully!");
+        Assert.DoesNotContain(app.Store.Alerts, a => a.UserId == userId);
+
+        await app.TapAsync("<add>");
+        await app.TapAsync("(Create Alert)");
+        await app.WaitForAsync("USD");
+        await app.TapAsync("greater than");
+        await app.TapAsync("(Delete Alert)");
+        await app.Until(() => app.Shown<MainTabbedPage>()?.MainViewModel.AlertItems.Count == 0, "the deleted alert leaving the list");
+        Assert.DoesNotContain(app.Store.Alerts, a => a.UserId == userId);
+    }
+
+    [Fact]
+    public async Task News_tab_loads_the_feed_filters_it_and_opens_an_article()
+    {
+        var app = await AppSession.StartAsync();
+        await app.TapAsync("(Guest Mode)");
+        await app.WaitForAsync("XAUUSD");
+        await app.DoAsync("tab 3");
+        var screen = await app.WaitForAsync("Platinum supply deficit widens");
+        Assert.Contains("Gold holds near record", screen);
+
+        await app.TypeAsync("Search news", "solar");
+        screen = await app.ScreenAsync();
+        Assert.Contains("Silver demand from solar makers", screen);
+        Assert.DoesNotContain("Platinum supply", screen);
+
+        await app.TapAsync("Silver demand");
+        await app.WaitForAsync("Industrial buying kept silver supported");
+    }
+
+    [Fact]
+    public async Task Settings_switch_theme_biometrics_and_two_factor_and_reach_the_account_actions()
+    {
+        var app = await AppSession.StartAsync(answers: new() { ["logout"] = "No" });
+        var email = await app.NewUserAsync();
+        await app.SignInAsync(email, rememberMe: true);
+        await app.WaitForAsync("XAUUSD");
+        await app.DoAsync("tab 4");
+
+        await app.DoAsync("toggle Dark mode");
+        await app.Until(() => (Color)app.Phone.App.Resources["Background"] == Color.FromHex("#121416"), "the dark theme");
+        Assert.Equal(AppPreferencesManager.DarkTheme, AppPreferencesManager.Theme);
+        await app.DoAsync("toggle Biometric login");
+        Assert.True(AppPreferencesManager.BiometricLogin);
+        await app.DoAsync("toggle Two-factor");
+        await app.Until(() => app.User(email).TwoFactorEnabled, "two-factor on the server");
+
+        await app.TapAsync("Privacy policy");
+        var screen = await app.WaitForAsync("[browser] opens https://priceapp.example/policy.html");
+        Assert.Contains("Version 1.0.0.0", screen);
+
+        await app.TapAsync("Change password");
+        await app.WaitForAsync($"Enter 4-digit code we just sent to you, {email}");
+        await app.TapAsync("<back_dark>");
+
+        await app.DoAsync("back");
+        await app.WaitForAsync("Settings");
+        app.Answer(new() { ["logout"] = "Yes" });
+        await app.TapAsync("(Logout)");
+        await app.WaitForAsync("(Guest Mode)");
+        Assert.False(AppPreferencesManager.RememberMe);
+
+        app = await AppSession.StartAsync(answers: new() { ["delete your account"] = "Yes" });
+        email = await app.NewUserAsync();
+        await app.SignInAsync(email);
+        await app.WaitForAsync("XAUUSD");
+        await app.DoAsync("tab 4");
+        await app.TapAsync("(Delete account)");
+        await app.WaitForAsync("Account deleted successfully");
+        await app.WaitForAsync("(Guest Mode)");
+        Assert.DoesNotContain(app.Store.Users, u => u.Email == email);
+    }
+
+    [Fact]
+    public async Task Tablet_shows_the_analytical_cell_tab_with_the_quotes()
+    {
+        Environment.SetEnvironmentVariable("WELDAVIO_IDIOM", "Tablet");
+        try
+        {
+            var app = await AppSession.StartAsync();
+            await app.TapAsync("(Guest Mode)");
+            await app.WaitForAsync("<tab 5: Analytical Cell>");
+            await app.DoAsync("tab 5");
+            await app.WaitForAsync("XAGUSD");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("WELDAVIO_IDIOM", null);
+        }
+    }
+
+    [Fact]
+    public async Task Sign_in_sends_the_push_token_and_notifications_are_asked_once()
+    {
+        var app = await AppSession.StartAsync();
+        var email = await app.NewUserAsync();
+        await app.SignInAsync(email);
+        await app.Until(() => app.User(email).FcmToken == AppPreferencesManager.FCMToken, "the push token on the server");
+        await app.DoAsync("tab 3");
+        await app.DoAsync("tab 0");
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(app.Log, "notifications\\] allowed"));
+    }
 }
