@@ -130,7 +130,7 @@ public partial class Program
         {
             lock (store.Gate)
             {
-                if (body.Token == null || !store.Tokens.TryGetValue(body.Token, out var user) || !store.Users.Contains(user))
+                if (body.Token == null || !store.Tokens.TryGetValue(body.Token, out var user))
                     return Fail(401, "The session has expired, please sign in again");
                 return Results.Ok(new LoginOperationResult
                 {
@@ -163,8 +163,7 @@ public partial class Program
                 if ((body.Password ?? "").Length < 8)
                     return Fail(400, "The password needs at least 8 characters");
                 user.Password = body.Password;
-                foreach (var token in store.Tokens.Where(t => t.Value == user).Select(t => t.Key).ToList())
-                    store.Tokens.Remove(token);
+                store.DropTokens(user);
                 return Done("The password has been reset");
             }
         });
@@ -202,8 +201,7 @@ public partial class Program
                     return Fail(404, "No such account");
                 store.Users.Remove(user);
                 store.Alerts.RemoveAll(a => a.UserId == userId);
-                foreach (var token in store.Tokens.Where(t => t.Value == user).Select(t => t.Key).ToList())
-                    store.Tokens.Remove(token);
+                store.DropTokens(user);
                 return Done("The account is deleted");
             }
         });

@@ -81,6 +81,12 @@ public class Store
         return token;
     }
 
+    public void DropTokens(User user)
+    {
+        foreach (var token in Tokens.Where(t => t.Value == user).Select(t => t.Key).ToList())
+            Tokens.Remove(token);
+    }
+
     public static double Factor(Rate rate) => rate.IsMultiply ? rate.ExchangeRate : 1 / rate.ExchangeRate;
 
     static decimal Convert(double price, Rate rate, int digits) => Math.Round((decimal)(price * Factor(rate)), digits);
