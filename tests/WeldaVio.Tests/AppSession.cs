@@ -1,12 +1,16 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using WeldaVio.Handset;
 using WeldaVio.Models;
 using WeldaVio.SDK;
 using WeldaVio.Server;
+using WeldaVio.ViewModels.Main;
+using WeldaVio.Views.MainPage;
 using Xamarin.Forms;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -167,6 +171,13 @@ public sealed class AppSession
             await DoAsync("toggle [ ]");
         await TapAsync("(Sign In)");
     }
+
+    /// <summary>
+    /// Waits until the main page's hub is connected, so what the server pushes reaches it.
+    /// </summary>
+    public Task HubConnectedAsync() => Until(() => Shown<MainTabbedPage>()?.MainViewModel is { } main
+        && typeof(MainViewModel).GetField("_hubConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main) is HubConnection { State: HubConnectionState.Connected },
+        "the hub connection");
 
     public Task QuoteAsync(string symbol, double bid, double ask) =>
         Http.PostAsJsonAsync("/api/feed", new Quote(symbol, bid, ask));

@@ -250,6 +250,7 @@ public class JobTests
         var main = app.Shown<MainTabbedPage>().MainViewModel;
         var gold = main.SymbolItems.Single(s => s.Name == "XAUUSD");
         await app.Until(() => gold.SimpleChartData.Count > 0, "the mini chart");
+        await app.HubConnectedAsync();
 
         var bid = Item(app, "XAUUSD").Bid + 5;
         await app.QuoteAsync("XAUUSD", bid, bid + 0.5);
@@ -302,6 +303,7 @@ public class JobTests
         var userId = app.User(email).Id;
         await app.SignInAsync(email);
         await app.WaitForAsync("XAUUSD");
+        await app.HubConnectedAsync();
         await app.DoAsync("tab 2");
         await app.DoAsync("tab 0");
 
