@@ -136,10 +136,10 @@ public class Screen
                 Numbered(new Target { Text = $"{caption}: {(sfSwitch.IsOn == true ? "on" : "off")}", Toggle = () => sfSwitch.IsOn = sfSwitch.IsOn != true });
                 break;
             case SfComboBox combo:
-                Picker($"{caption}: {Display(combo.SelectedItem, combo.DisplayMemberPath)} ▼", combo.DataSource, combo.DisplayMemberPath, i => combo.SelectedItem = i);
+                Picker(combo.SelectedItem, combo.DataSource, combo.DisplayMemberPath, i => combo.SelectedItem = i);
                 break;
             case SfAutoComplete auto:
-                Picker($"{caption}: {Display(auto.SelectedItem, auto.DisplayMemberPath)} ▼", auto.DataSource, auto.DisplayMemberPath, i => auto.SelectedItem = i);
+                Picker(auto.SelectedItem, auto.DataSource, auto.DisplayMemberPath, i => auto.SelectedItem = i);
                 break;
             case SfNumericUpDown number:
                 Numbered(new Target { Text = $"{caption}: [{number.Value}]", Type = t => number.Value = double.Parse(t, System.Globalization.CultureInfo.InvariantCulture) });
@@ -190,11 +190,11 @@ public class Screen
         caption = whole;
     }
 
-    void Picker(string shown, IEnumerable items, string path, Action<object> select)
+    void Picker(object selected, IEnumerable items, string path, Action<object> select)
     {
         Numbered(new Target
         {
-            Text = shown,
+            Text = $"{caption}: {Display(selected, path)} ▼",
             Pick = value => select(items.Cast<object>().First(i => string.Equals(Display(i, path), value, StringComparison.OrdinalIgnoreCase))),
         });
     }

@@ -34,12 +34,15 @@ public partial class Program
 
     static IResult Done(string message) => Results.Ok(new OperationResult { IsSucceeded = true, Message = message });
 
-    static IResult SignedIn(Store store, User user) => Results.Ok(new LoginOperationResult
+    /// <summary>
+    /// The answer of a sign-in: the user, and the token given or a new one.
+    /// </summary>
+    static IResult SignedIn(Store store, User user, string token = null) => Results.Ok(new LoginOperationResult
     {
         IsSucceeded = true,
         Message = "Signed in",
         User = user.ToDto(),
-        TokenResult = new TokenResult { Token = store.NewToken(user) },
+        TokenResult = new TokenResult { Token = token ?? store.NewToken(user) },
         RequiresTwoFactor = false,
     });
 
@@ -132,11 +135,7 @@ public partial class Program
             {
                 if (body.Token == null || !store.Tokens.TryGetValue(body.Token, out var user))
                     return Fail(401, "The session has expired, please sign in again");
-                return Results.Ok(new LoginOperationResult
-                {
-                    IsSucceeded = true, Message = "Signed in", User = user.ToDto(),
-                    TokenResult = new TokenResult { Token = body.Token }, RequiresTwoFactor = false,
-                });
+                return SignedIn(store, user, body.Token);
             }
         });
 
