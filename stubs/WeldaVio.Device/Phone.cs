@@ -1,7 +1,7 @@
 // Stand-in for the phone that hosts the app: it sets Xamarin.Forms going on the main loop, gives
 // the device's part (push token, notification permission, fingerprint sensor), creates App and
 // runs it, and takes a person's commands. Prompts (alerts, action sheets, the fingerprint) are
-// answered by Answer when it is set (a test), else at the console.
+// answered by Answer when it is set (a test), else at the console, one at a time.
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using WeldaVio.Interfaces;
@@ -17,8 +17,7 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
 {
     readonly Action<string> print;
     Page shownPage;
-    TaskCompletionSource<string> pendingAnswer;
-    string[] pendingOptions;
+    readonly Queue<(string Question, string[] Options, TaskCompletionSource<string> Answer)> questions = new();
 
     public Phone(Action<string> print)
     {
@@ -38,7 +37,10 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
 
     public List<SnackBarOptions> SnackBars { get; } = new();
 
-    public bool AwaitsAnswer => pendingAnswer != null;
+    public bool AwaitsAnswer
+    {
+        get { lock (questions) return questions.Count > 0; }
+    }
 
     public Screen LastScreen { get; private set; } = new();
 
@@ -116,23 +118,41 @@ public class Phone : IFingerprint, IPostNotificationPermissionService
     {
         if (Answer != null)
             return Task.FromResult(Answer(question, options));
-        pendingAnswer = new TaskCompletionSource<string>();
-        pendingOptions = options;
-        print($"? {question}  [{string.Join(" / ", options)}]");
-        return pendingAnswer.Task;
+        var asked = (question, options, new TaskCompletionSource<string>());
+        lock (questions)
+        {
+            questions.Enqueue(asked);
+            if (questions.Count == 1)
+                PrintQuestion();
+        }
+        return asked.Item3.Task;
     }
 
     /// <summary>
-    /// A console line answering the open prompt: an option's text or its number from 1.
+    /// Questions wait their turn: only the one asked first and not yet answered is shown.
+    /// </summary>
+    void PrintQuestion()
+    {
+        var (question, options, _) = questions.Peek();
+        print($"? {question}  [{string.Join(" / ", options)}]");
+    }
+
+    /// <summary>
+    /// A console line answering the shown prompt: an option's text or its number from 1. The next
+    /// question waiting is shown then.
     /// </summary>
     public void AnswerPrompt(string line)
     {
-        var answer = int.TryParse(line, out var n) && n >= 1 && n <= pendingOptions.Length
-            ? pendingOptions[n - 1]
-            : pendingOptions.FirstOrDefault(o => string.Equals(o, line.Trim(), StringComparison.OrdinalIgnoreCase)) ?? line.Trim();
-        var pending = pendingAnswer;
-        pendingAnswer = null;
-        Loop.Invoke(() => pending.SetResult(answer));
+        lock (questions)
+        {
+            var (_, options, pending) = questions.Dequeue();
+            var answer = int.TryParse(line, out var n) && n >= 1 && n <= options.Length
+                ? options[n - 1]
+                : options.FirstOrDefault(o => string.Equals(o, line.Trim(), StringComparison.OrdinalIgnoreCase)) ?? line.Trim();
+            Loop.Invoke(() => pending.SetResult(answer));
+            if (questions.Count > 0)
+                PrintQuestion();
+        }
     }
 
     public async Task<string> ScreenAsync()

@@ -1,8 +1,10 @@
 // Stand-in for the WeldaVio backend's data: accounts, sign-in tokens and one-time codes, items and
 // rates from seed.json with per-rate prices, one-minute candles and price alerts, all in memory.
 // The codes are written to the console: that is the SMS and e-mail stand-in.
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.Json;
+using PhoneNumbers;
 using WeldaVio.SDK;
 
 namespace WeldaVio.Server;
@@ -54,7 +56,27 @@ public class Store
         Users.FirstOrDefault(u => string.Equals(u.Email, email?.Trim(), StringComparison.OrdinalIgnoreCase));
 
     public User FindByPhone(string phoneNumber) =>
-        Users.FirstOrDefault(u => Digits(u.PhoneNumber) != "" && Digits(u.PhoneNumber) == Digits(phoneNumber));
+        Users.FirstOrDefault(u => Digits(u.PhoneNumber) != "" && SameNumber(u, phoneNumber));
+
+    /// <summary>
+    /// The number given is the one the account registered, in international form or in the
+    /// national form of the country it registered with.
+    /// </summary>
+    static bool SameNumber(User user, string phoneNumber)
+    {
+        var region = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(c => new RegionInfo(c.Name))
+            .FirstOrDefault(r => r.EnglishName == user.Country)?.TwoLetterISORegionName ?? "ZZ";
+        try
+        {
+            var registered = PhoneNumberUtil.GetInstance().Parse(user.PhoneNumber, region);
+            var given = PhoneNumberUtil.GetInstance().Parse(phoneNumber, region);
+            return registered.CountryCode == given.CountryCode && registered.NationalNumber == given.NationalNumber;
+        }
+        catch (NumberParseException)
+        {
+            return Digits(user.PhoneNumber) == Digits(phoneNumber);
+        }
+    }
 
     static string Digits(string text) => new((text ?? "").Where(char.IsDigit).ToArray());
 

@@ -221,7 +221,11 @@ public class JobTests
         await app.WaitForAsync("(Guest Mode)");
         Assert.Equal("changed123", app.User(email).Password);
 
-        var phone = app.User(email).PhoneNumber;
+        // Saved in national form, as the sign-up screen takes it beside the country; the recovery
+        // form takes the international one.
+        var user = app.User(email);
+        var phone = user.PhoneNumber;
+        (user.Country, user.PhoneNumber) = ("United Kingdom", "0" + phone[3..]);
         await app.TapAsync("(Sign In)");
         await app.TapAsync("(Forgot your password?)");
         await app.TapAsync("(Phone Number)");

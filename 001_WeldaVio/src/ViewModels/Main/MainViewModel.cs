@@ -71,102 +71,6 @@ namespace WeldaVio.ViewModels.Main
             NewsItems = new ObservableCollection<RssFeedItem>();
             NewsDictionary = new ConcurrentDictionary<string, RssFeedItem>();
             ItemsDictionary = new ConcurrentDictionary<long, Symbol>();
-            // Startup runs off the UI thread so the constructor returns at once. Every failure
-            // path shows a message and then navigates to the home page.
-            Task.Run(async () =>
-            {
-                // Check if AutoLogin is enabled
-                if (AppPreferencesManager.AutoLogin)
-                {
-                    // Validate biometric authentication if required
-                    if (!await ValidateBiometricAsync()) // Ensure ValidateBiometricAsync is awaited
-                    {
-                        // A rejected or unavailable biometric check sends the user to the home
-                        // page before the stored token is used.
-                        await _navigationService.NavigateToHomePageAsync();// Exit the method if validation fails
-                        return;
-                    }
-                    try
-                    {
-                        // Retrieve stored token for auto-login
-                        var token = AppPreferencesManager.Token;
-
-                        // An empty or missing stored token counts as invalid credentials, and no
-                        // silent login is attempted.
-                        if (!string.IsNullOrEmpty(token))
-                        {
-                            // Attempt silent login
-                            var loginResult = await _weldaVioClient.SilentLoginAsync(token);
-
-                            // Check login result and navigate to home page if unsuccessful
-                            if (!loginResult.IsSucceeded)
-                            {
-                                // A failed login that reports RequiresTwoFactor as true, or
-                                // reports no value, does not return here. It falls through and
-                                // uses loginResult.User below.
-                                if (loginResult.RequiresTwoFactor.HasValue)
-                                {
-                                    if (!loginResult.RequiresTwoFactor.Value)
-                                    {
-                                        await _navigationService.DisplaySnackBarAsync($"Login Failed");
-                                        await _navigationService.NavigateToHomePageAsync();
-                                        return;
-                                    }
-
-                                }
-                            }
-
-                            // Update the user and two-factor authentication status on successful login
-                            ApplicationUser = loginResult.User;
-                            TwoFactorEnabled = ApplicationUser.TwoFactorEnabled;
-                        }
-                        else
-                        {
-                            // Notify the user if the token is invalid or missing
-                            await _navigationService.DisplaySnackBarAsync($"Invalid Credentials");
-                            await _navigationService.NavigateToHomePageAsync();
-                            return;
-                        }
-                    }
-                    catch (ApiException<OperationResult> ex)
-                    {
-                        // Handle known API exceptions and navigate to home page
-                        await _navigationService.DisplaySnackBarAsync(ex.Result.Message);
-                        await _navigationService.NavigateToHomePageAsync();
-                        return;
-                    }
-                    catch (ApiException ex)
-                    {
-                        // Handle generic API exceptions and navigate to home page
-                        await _navigationService.DisplaySnackBarAsync(ex.Message);
-                        await _navigationService.NavigateToHomePageAsync();
-                        return;
-                    }
-                    catch (Exception ex)
-                    {
-                        // Handle unexpected exceptions and notify the user
-                        await _navigationService.DisplaySnackBarAsync($"An unexpected error occurred: {ex.Message}");
-                        await _navigationService.NavigateToHomePageAsync();
-                        return;
-                    }
-                }
-
-                // Populate rates and items
-                await HandleAllRatesAsync(); // Populate available rates
-                await HandleAllItemsAsync(selectedRateId); // Populate available items for the selected rate
-                // The hub is started only after rates and items are loaded, so pushed prices
-                // refresh existing symbols instead of racing the initial load. _hubConnection is
-                // assigned later in the constructor, before this background task reaches this
-                // point.
-                await _hubConnection.StartAsync();
-
-                if (ApplicationUser != null)
-                {
-                    await SendFCMToken(); // Send FCM token for notifications
-                }
-            });
-
-
             string _hubUrl = AppSettings.HubUrl;
             _hubConnection = new HubConnectionBuilder()
                     .WithUrl(_hubUrl)
@@ -371,6 +275,101 @@ namespace WeldaVio.ViewModels.Main
                     {
                     }
                 };
+
+
+            // Startup runs off the UI thread so the constructor returns at once. Every failure
+            // path shows a message and then navigates to the home page.
+            Task.Run(async () =>
+            {
+                // Check if AutoLogin is enabled
+                if (AppPreferencesManager.AutoLogin)
+                {
+                    // Validate biometric authentication if required
+                    if (!await ValidateBiometricAsync()) // Ensure ValidateBiometricAsync is awaited
+                    {
+                        // A rejected or unavailable biometric check sends the user to the home
+                        // page before the stored token is used.
+                        await _navigationService.NavigateToHomePageAsync();// Exit the method if validation fails
+                        return;
+                    }
+                    try
+                    {
+                        // Retrieve stored token for auto-login
+                        var token = AppPreferencesManager.Token;
+
+                        // An empty or missing stored token counts as invalid credentials, and no
+                        // silent login is attempted.
+                        if (!string.IsNullOrEmpty(token))
+                        {
+                            // Attempt silent login
+                            var loginResult = await _weldaVioClient.SilentLoginAsync(token);
+
+                            // Check login result and navigate to home page if unsuccessful
+                            if (!loginResult.IsSucceeded)
+                            {
+                                // A failed login that reports RequiresTwoFactor as true, or
+                                // reports no value, does not return here. It falls through and
+                                // uses loginResult.User below.
+                                if (loginResult.RequiresTwoFactor.HasValue)
+                                {
+                                    if (!loginResult.RequiresTwoFactor.Value)
+                                    {
+                                        await _navigationService.DisplaySnackBarAsync($"Login Failed");
+                                        await _navigationService.NavigateToHomePageAsync();
+                                        return;
+                                    }
+
+                                }
+                            }
+
+                            // Update the user and two-factor authentication status on successful login
+                            ApplicationUser = loginResult.User;
+                            TwoFactorEnabled = ApplicationUser.TwoFactorEnabled;
+                        }
+                        else
+                        {
+                            // Notify the user if the token is invalid or missing
+                            await _navigationService.DisplaySnackBarAsync($"Invalid Credentials");
+                            await _navigationService.NavigateToHomePageAsync();
+                            return;
+                        }
+                    }
+                    catch (ApiException<OperationResult> ex)
+                    {
+                        // Handle known API exceptions and navigate to home page
+                        await _navigationService.DisplaySnackBarAsync(ex.Result.Message);
+                        await _navigationService.NavigateToHomePageAsync();
+                        return;
+                    }
+                    catch (ApiException ex)
+                    {
+                        // Handle generic API exceptions and navigate to home page
+                        await _navigationService.DisplaySnackBarAsync(ex.Message);
+                        await _navigationService.NavigateToHomePageAsync();
+                        return;
+                    }
+                    catch (Exception ex)
+                    {
+                        // Handle unexpected exceptions and notify the user
+                        await _navigationService.DisplaySnackBarAsync($"An unexpected error occurred: {ex.Message}");
+                        await _navigationService.NavigateToHomePageAsync();
+                        return;
+                    }
+                }
+
+                // Populate rates and items
+                await HandleAllRatesAsync(); // Populate available rates
+                await HandleAllItemsAsync(selectedRateId); // Populate available items for the selected rate
+                // The hub is started only after rates and items are loaded, so pushed prices
+                // refresh existing symbols instead of racing the initial load. _hubConnection and its
+                // handlers are set up above, before this background task starts.
+                await _hubConnection.StartAsync();
+
+                if (ApplicationUser != null)
+                {
+                    await SendFCMToken(); // Send FCM token for notifications
+                }
+            });
         }
 
         public ObservableCollection<Alert> AlertItems
