@@ -58,18 +58,22 @@ public class Store
     public User FindByPhone(string phoneNumber) =>
         Users.FirstOrDefault(u => Digits(u.PhoneNumber) != "" && SameNumber(u, phoneNumber));
 
+    // A country's English name, as sign-up sends it, to its two-letter region.
+    static readonly Dictionary<string, string> RegionsByName = CultureInfo.GetCultures(CultureTypes.SpecificCultures)
+        .Select(c => new RegionInfo(c.Name)).DistinctBy(r => r.EnglishName).ToDictionary(r => r.EnglishName, r => r.TwoLetterISORegionName);
+
     /// <summary>
     /// The number given is the one the account registered, in international form or in the
     /// national form of the country it registered with.
     /// </summary>
     static bool SameNumber(User user, string phoneNumber)
     {
-        var region = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(c => new RegionInfo(c.Name))
-            .FirstOrDefault(r => r.EnglishName == user.Country)?.TwoLetterISORegionName ?? "ZZ";
+        var region = RegionsByName.GetValueOrDefault(user.Country ?? "", "ZZ");
+        var phones = PhoneNumberUtil.GetInstance();
         try
         {
-            var registered = PhoneNumberUtil.GetInstance().Parse(user.PhoneNumber, region);
-            var given = PhoneNumberUtil.GetInstance().Parse(phoneNumber, region);
+            var registered = phones.Parse(user.PhoneNumber, region);
+            var given = phones.Parse(phoneNumber, region);
             return registered.CountryCode == given.CountryCode && registered.NationalNumber == given.NationalNumber;
         }
         catch (NumberParseException)
