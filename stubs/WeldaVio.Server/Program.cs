@@ -1,6 +1,7 @@
 // Stand-in for the WeldaVio backend: the REST API behind WeldaVio.SDK's client, the SignalR hub
-// /updateshub that pushes prices and alert events, and the RSS news feed (news.xml). Start it with
-// --urls http://127.0.0.1:PORT; POST /api/feed takes a quote {"symbol","bid","ask"}.
+// /updateshub that pushes prices and alert events, and the RSS news feed (news.xml, gzipped when
+// asked). Start it with --urls http://127.0.0.1:PORT; POST /api/feed takes a quote
+// {"symbol","bid","ask"}.
 using Microsoft.AspNetCore.SignalR;
 using WeldaVio.SDK;
 using WeldaVio.Server;
@@ -20,9 +21,11 @@ public partial class Program
         var builder = WebApplication.CreateBuilder(args);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Services.AddSignalR();
+        builder.Services.AddResponseCompression(o => o.MimeTypes = new[] { "application/rss+xml" });
         builder.Services.AddSingleton(Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")));
 
         var app = builder.Build();
+        app.UseResponseCompression();
         app.MapHub<UpdatesHub>("/updateshub");
         MapAccount(app);
         MapMarket(app);

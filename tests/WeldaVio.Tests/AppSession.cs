@@ -179,6 +179,16 @@ public sealed class AppSession
         && typeof(MainViewModel).GetField("_hubConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main) is HubConnection { State: HubConnectionState.Connected },
         "the hub connection");
 
+    /// <summary>
+    /// Notes, for each change of a list that the screen shows, whether the main thread made it.
+    /// </summary>
+    public List<bool> ChangesOnMainThread(System.Collections.Specialized.INotifyCollectionChanged list)
+    {
+        var changes = new List<bool>();
+        list.CollectionChanged += (s, e) => changes.Add(Thread.CurrentThread == Phone.Loop.Thread);
+        return changes;
+    }
+
     public Task QuoteAsync(string symbol, double bid, double ask) =>
         Http.PostAsJsonAsync("/api/feed", new Quote(symbol, bid, ask));
 }

@@ -264,8 +264,10 @@ public class JobTests
         await app.Until(() => gold.ChangeBidColor == (Color)app.Phone.App.Resources["RedMWColor"], "the fall colour");
 
         var symbol = $"X{Guid.NewGuid():N}"[..7].ToUpperInvariant();
+        var onMainThread = app.ChangesOnMainThread(main.SymbolItems);
         await app.QuoteAsync(symbol, 1010.5, 1012.5);
         await app.WaitForAsync(symbol);
+        Assert.DoesNotContain(false, onMainThread);
 
         await app.TapAsync("AED");
         await app.WaitForAsync(Item(app, "XAUUSD").Prices.Single(p => p.RateId == 2).Bid.ToString("N2"));
@@ -310,6 +312,7 @@ public class JobTests
         await app.HubConnectedAsync();
         await app.DoAsync("tab 2");
         await app.DoAsync("tab 0");
+        var onMainThread = app.ChangesOnMainThread(app.Shown<MainTabbedPage>().MainViewModel.AlertItems);
 
         var threshold = Math.Round(Item(app, "XAUUSD").Ask + 10);
         await app.TapAsync("XAUUSD");
@@ -349,6 +352,7 @@ public class JobTests
         await app.TapAsync("(Delete Alert)");
         await app.Until(() => app.Shown<MainTabbedPage>()?.MainViewModel.AlertItems.Count == 0, "the deleted alert leaving the list");
         Assert.DoesNotContain(app.Store.Alerts, a => a.UserId == userId);
+        Assert.DoesNotContain(false, onMainThread);
     }
 
     [Fact]
@@ -357,9 +361,11 @@ public class JobTests
         var app = await AppSession.StartAsync();
         await app.TapAsync("(Guest Mode)");
         await app.WaitForAsync("XAUUSD");
+        var onMainThread = app.ChangesOnMainThread(app.Shown<MainTabbedPage>().MainViewModel.NewsItems);
         await app.DoAsync("tab 3");
         var screen = await app.WaitForAsync("Platinum supply deficit widens");
         Assert.Contains("Gold holds near record", screen);
+        Assert.DoesNotContain(false, onMainThread);
 
         await app.TypeAsync("Search news", "solar");
         screen = await app.ScreenAsync();

@@ -1,4 +1,6 @@
 using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Windows.Input;
 using Autofac;
 using WeldaVio.Models;
 using WeldaVio.SDK;
@@ -96,6 +98,17 @@ public class RuleTests
         symbol.RefreshPrices(Gold(1010m, 1020m), 2);
         Assert.Equal(3570m, askAlert.CurrentPrice);
         Assert.Equal(3535m, bidAlert.CurrentPrice);
+
+        // An update, as each push from the server makes, tells the bindings what changed and
+        // leaves one price handler on the symbol.
+        int Handlers() => ((Delegate)typeof(Symbol).GetField("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(symbol)).GetInvocationList().Length;
+        var handlers = Handlers();
+        var changed = new List<string>();
+        bidAlert.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+        bidAlert.Update(new SDK.Alert { Type = SDK.AlertType._2, Threshold = 3700, Message = "Vault", IsActive = false }, rate, symbol);
+        bidAlert.Update(new SDK.Alert { Type = SDK.AlertType._2, Threshold = 3800, Message = "Vault", IsActive = false }, rate, symbol);
+        Assert.Equal(handlers, Handlers());
+        Assert.Equal(new[] { "Threshold", "IsActive", "Message" }, changed.Intersect(new[] { "Threshold", "IsActive", "Message" }));
     }
 
     [Fact]
@@ -189,6 +202,39 @@ public class RuleTests
             return true;
         });
         await app.Until(() => app.SnackBars.Count(s => s == "Failed to parse the OTP") == 3, "three refusals");
+    }
+
+    [Fact]
+    public async Task A_second_tap_while_a_request_is_pending_is_ignored()
+    {
+        var app = await AppSession.StartAsync();
+        var signIn = IoCContainer.Container.Resolve<SignInViewModel>();
+        signIn.Mail = "ann@example.com";
+        signIn.Password = "secret123";
+        var signInCode = IoCContainer.Container.Resolve<SignInOTPCodeViewModel>();
+        signInCode.Initialize(new LoginModel { Email = "ann@example.com", Password = "secret123" }, signIn, "");
+        var signUpCode = IoCContainer.Container.Resolve<OTPCodeViewModel>();
+        signUpCode.Initialize("+44 20 7946 0958", "no-user", "ann@example.com", "secret123");
+        foreach (dynamic screen in new BaseViewModel[] { signInCode, signUpCode })
+            (screen.OTP1, screen.OTP2, screen.OTP3, screen.OTP4) = ("1", "2", "3", "4");
+
+        var taps = new (string Name, dynamic Screen, ICommand Command)[]
+        {
+            ("sign in", signIn, signIn.NavigateSignInCommand),
+            ("two-factor code", signInCode, signInCode.VerifyOTPCommand), ("two-factor resend", signInCode, signInCode.SendOTPCommand),
+            ("sign-up code", signUpCode, signUpCode.VerifyOTPCommand), ("sign-up resend", signUpCode, signUpCode.SendOTPCommand),
+        };
+        foreach (var (name, screen, command) in taps)
+        {
+            var guarded = await app.Phone.Loop.RunAsync(() =>
+            {
+                command.Execute(null);
+                command.Execute(null);
+                return !(bool)screen.IsButtonEnabled;
+            });
+            Assert.True(guarded, name);
+            await app.Until(() => screen.IsButtonEnabled, "the end of the request");
+        }
     }
 
     [Fact]

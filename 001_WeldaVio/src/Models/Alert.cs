@@ -64,8 +64,8 @@ namespace WeldaVio.Models
 
             // The handler captures the rate argument, not the Rate property, so it keeps reading
             // the rate passed at construction. The subscription also keeps this alert alive as
-            // long as the symbol lives.
-            Item.PropertyChanged += (sender, args) =>
+            // long as the symbol lives; Update replaces it.
+            Item.PropertyChanged += itemChanged = (sender, args) =>
             {
                 try
                 {
@@ -90,19 +90,20 @@ namespace WeldaVio.Models
         }
 
         /// <summary>
-        /// Refreshes from a newer SDK alert without changing ID. Each call adds another
-        /// PropertyChanged handler to the symbol without removing the old one, so handlers pile up
-        /// across calls. CurrentPrice is not recomputed here until the next Ask or Bid change.
+        /// Refreshes from a newer SDK alert without changing ID. The PropertyChanged handler on the
+        /// old symbol is replaced by one on the new symbol for the new rate. CurrentPrice is not
+        /// recomputed here until the next Ask or Bid change.
         /// </summary>
         public void Update(SDK.Alert itemAlert, SDK.Rate rate, Symbol symbol)
         {
-            itemID = itemAlert.ItemId;
-            rateId = itemAlert.RateId;
-            threshold = itemAlert.Threshold;
-            isActive = itemAlert.IsActive;
-            message = itemAlert.Message;
-            userId = itemAlert.UserId;
+            ItemID = itemAlert.ItemId;
+            RateId = itemAlert.RateId;
+            Threshold = itemAlert.Threshold;
+            IsActive = itemAlert.IsActive;
+            Message = itemAlert.Message;
+            UserId = itemAlert.UserId;
 
+            Item.PropertyChanged -= itemChanged;
             Item = symbol;
             Rate = rate;
             Image = itemAlert.IsActive ? "bell" : "bell_not_active";
@@ -110,7 +111,7 @@ namespace WeldaVio.Models
 
             Type = (AlertType)itemAlert.Type;
 
-            Item.PropertyChanged += (sender, args) =>
+            Item.PropertyChanged += itemChanged = (sender, args) =>
             {
                 try
                 {
@@ -133,6 +134,8 @@ namespace WeldaVio.Models
                 { }
             };
         }
+
+        PropertyChangedEventHandler itemChanged;
 
         decimal currentPrice;
         /// <summary>

@@ -88,8 +88,9 @@ public class NavigationService : INavigationService
                 Application.Current.MainPage.Navigation.RemovePage(page);
             }
         }
-        catch
+        catch (Exception ex)
         {
+            await DisplaySnackBarAsync(ex.Message);
         }
     }
 
@@ -113,8 +114,9 @@ public class NavigationService : INavigationService
                 }
             });
         }
-        catch
+        catch (Exception ex)
         {
+            await DisplaySnackBarAsync(ex.Message);
         }
     }
 

@@ -191,11 +191,10 @@ public class Symbol : INotifyPropertyChanged
             try
             {
                 // Picks a longer lookback on Sunday and Monday, and a two-day lookback on
-                // Saturday, so the window still reaches trading hours. The Saturday check reads
-                // local time while the others use UTC.
+                // Saturday, so the window still reaches trading hours. Every check reads UTC.
                 var from = DateTime.UtcNow.DayOfWeek == DayOfWeek.Sunday ? DateTime.UtcNow.AddDays(-4) :
                            DateTime.UtcNow.DayOfWeek == DayOfWeek.Monday ? DateTime.UtcNow.AddDays(-4) :
-                           DateTime.Now.DayOfWeek == DayOfWeek.Saturday ? DateTime.UtcNow.AddDays(-2) : DateTime.UtcNow.AddDays(-1);
+                           DateTime.UtcNow.DayOfWeek == DayOfWeek.Saturday ? DateTime.UtcNow.AddDays(-2) : DateTime.UtcNow.AddDays(-1);
 
                 var to = DateTime.UtcNow;
 

@@ -56,17 +56,14 @@ namespace WeldaVio.ViewModels
         /// </summary>
         private async Task ExecuteNavigateSignInGuestCommand()
         {
+            if (!IsButtonEnabled)
+            {
+                return;
+            }
+
+            this.IsButtonEnabled = false;
             try
             {
-                // The guard sits inside the try, so the finally block re-enables the button even
-                // on this early return; this is harmless because the flag is already true here.
-                if (!IsButtonEnabled)
-                {
-                    return;
-                }
-
-                this.IsButtonEnabled = false;
-
                 await _navigationService.NavigateToAsync(typeof(MainTabbedPage), new object[] { null, true });
 
             }

@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
@@ -76,7 +77,7 @@ namespace WeldaVio.ViewModels.Main
                     .WithUrl(_hubUrl)
                     .WithAutomaticReconnect().Build();
                 _hubConnection.On("ReceivePriceUpdate",
-                    (Item item) =>
+                    (Item item) => Device.InvokeOnMainThreadAsync(() =>
                     {
                         try
                         {
@@ -108,7 +109,7 @@ namespace WeldaVio.ViewModels.Main
                         catch
                         {
                         }
-                    });
+                    }));
                 _hubConnection.On("AlertHit",
                     async (SDK.Alert itemAlert) =>
                     {
@@ -138,7 +139,7 @@ namespace WeldaVio.ViewModels.Main
                     });
 
                 _hubConnection.On("UpdateAlert",
-                    (SDK.Alert itemAlert) =>
+                    (SDK.Alert itemAlert) => Device.InvokeOnMainThreadAsync(() =>
                     {
                         try
                         {
@@ -159,10 +160,10 @@ namespace WeldaVio.ViewModels.Main
                         catch
                         {
                         }
-                    });
+                    }));
 
                 _hubConnection.On("NewAlert",
-                    (SDK.Alert itemAlert) =>
+                    (SDK.Alert itemAlert) => Device.InvokeOnMainThreadAsync(() =>
                     {
                         try
                         {
@@ -185,10 +186,10 @@ namespace WeldaVio.ViewModels.Main
                         catch
                         {
                         }
-                    });
+                    }));
 
                 _hubConnection.On("DeleteAlert",
-                    (SDK.Alert alert) =>
+                    (SDK.Alert alert) => Device.InvokeOnMainThreadAsync(() =>
                     {
                         try
                         {
@@ -207,7 +208,7 @@ namespace WeldaVio.ViewModels.Main
                         catch
                         {
                         }
-                    });
+                    }));
 
               _hubConnection.Closed += async error =>
                 {
@@ -357,9 +358,12 @@ namespace WeldaVio.ViewModels.Main
                     }
                 }
 
-                // Populate rates and items
-                await HandleAllRatesAsync(); // Populate available rates
-                await HandleAllItemsAsync(selectedRateId); // Populate available items for the selected rate
+                // Populate rates and items on the main thread, where their lists are bound
+                await Device.InvokeOnMainThreadAsync(async () =>
+                {
+                    await HandleAllRatesAsync(); // Populate available rates
+                    await HandleAllItemsAsync(selectedRateId); // Populate available items for the selected rate
+                });
                 // The hub is started only after rates and items are loaded, so pushed prices
                 // refresh existing symbols instead of racing the initial load. _hubConnection and its
                 // handlers are set up above, before this background task starts.
@@ -459,9 +463,9 @@ namespace WeldaVio.ViewModels.Main
                         // Rates are looked up by display name, so this relies on rate names being
                         // unique.
                         var newSelectedRate = Rates.FirstOrDefault(x => x.Name == value);
+                        selectedRateId = newSelectedRate.Id;
                         foreach (var item in SymbolItems)
                         {
-                            selectedRateId = newSelectedRate.Id;
                             item.ChangeRate(newSelectedRate);
                         }
                     }
@@ -628,7 +632,7 @@ namespace WeldaVio.ViewModels.Main
         {
             try
             {
-                using (var client = new HttpClient())
+                using (var client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate }))
                 {
                     client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
                     client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
@@ -673,7 +677,7 @@ namespace WeldaVio.ViewModels.Main
                                     if (!NewsDictionary.ContainsKey(item.Title))
                                     {
                                         NewsDictionary.TryAdd(item.Title, item);
-                                        NewsItems.Add(item);
+                                        await Device.InvokeOnMainThreadAsync(() => NewsItems.Add(item));
                                     }
                                 }
                             }
@@ -816,7 +820,7 @@ namespace WeldaVio.ViewModels.Main
                 {
                     var alert = new Alert(itemAlert, Rates.FirstOrDefault(x => x.Id == itemAlert.RateId),
                         SymbolItems.FirstOrDefault(x => x.Id == itemAlert.ItemId));
-                    AlertItems.Add(alert);
+                    await Device.InvokeOnMainThreadAsync(() => AlertItems.Add(alert));
                 }
 
                 return true;

@@ -89,13 +89,13 @@ namespace WeldaVio.ViewModels.Main
         }
 
         /// <summary>
-        /// The symbol name is inserted without URL encoding, so a name with spaces or reserved
-        /// characters changes the query string. Each "%20" is an encoded space in the fixed text.
+        /// The symbol name is URL-encoded, so a name with spaces or reserved characters keeps the
+        /// query string intact. Each "%20" is an encoded space in the fixed text.
         /// </summary>
         private void ExecuteNavigateWhatsappCommand()
         {
             // WhatsApp deep link URI scheme
-            OpenLink($"{"https://api.whatsapp.com/send?phone=" + "971500000000" + "&text=" + "I"+"%20" + "want" + "%20" + "help" + "%20" + "about" + "%20" + SelectedSymbol.Name + "&source=mobileApp&data=" + SelectedSymbol.Name + "\r\n"}");
+            OpenLink($"{"https://api.whatsapp.com/send?phone=" + "971500000000" + "&text=" + "I"+"%20" + "want" + "%20" + "help" + "%20" + "about" + "%20" + Uri.EscapeDataString(SelectedSymbol.Name) + "&source=mobileApp&data=" + Uri.EscapeDataString(SelectedSymbol.Name) + "\r\n"}");
         }
 
         private void ExecuteNavigateShopCommand()
@@ -104,7 +104,7 @@ namespace WeldaVio.ViewModels.Main
 
         /// <summary>
         /// async void wrapper: failures to open the browser, including a malformed Uri, are
-        /// swallowed and nothing is reported to the user.
+        /// shown in a snack bar.
         /// </summary>
         private async void OpenLink(string url)
         {
@@ -112,8 +112,10 @@ namespace WeldaVio.ViewModels.Main
             {
                 await Browser.OpenAsync(new Uri(url));
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                await _navigationService.DisplaySnackBarAsync(ex.Message);
+            }
         }
 
         public ICommand NavigateBackCommand => new Command(async () =>

@@ -237,11 +237,11 @@ namespace WeldaVio.ViewModels.Main
             }
             catch (ApiException<OperationResult> apiEx)
             {
-                await _navigationService.DisplaySnackBarAsync($"Unable to submit the alert {apiEx.Result.Message}, Status Code: {{ex.StatusCode}}\"");
+                await _navigationService.DisplaySnackBarAsync($"Unable to submit the alert {apiEx.Result.Message}, Status Code: {apiEx.StatusCode}");
             }
             catch (ApiException apiEx)
             {
-                await _navigationService.DisplaySnackBarAsync($"Unable to submit the alert {apiEx.Message}, Status Code: {{ex.StatusCode}}\"");
+                await _navigationService.DisplaySnackBarAsync($"Unable to submit the alert {apiEx.Message}, Status Code: {apiEx.StatusCode}");
             }
             catch (Exception ex)
             {
@@ -264,11 +264,11 @@ namespace WeldaVio.ViewModels.Main
             }
             catch (ApiException<OperationResult> apiEx)
             {
-                await _navigationService.DisplaySnackBarAsync($"Unable to delete the alert {apiEx.Result.Message}, Status Code: {{ex.StatusCode}}\"");
+                await _navigationService.DisplaySnackBarAsync($"Unable to delete the alert {apiEx.Result.Message}, Status Code: {apiEx.StatusCode}");
             }
             catch (ApiException apiEx)
             {
-                await _navigationService.DisplaySnackBarAsync($"Unable to delete the alert {apiEx.Message}, Status Code: {{ex.StatusCode}}\"");
+                await _navigationService.DisplaySnackBarAsync($"Unable to delete the alert {apiEx.Message}, Status Code: {apiEx.StatusCode}");
             }
             catch (Exception ex)
             {

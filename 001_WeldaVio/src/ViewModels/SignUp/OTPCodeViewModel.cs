@@ -71,17 +71,17 @@ namespace WeldaVio.ViewModels.SignUp
 
         private async Task ConfirmPhoneNumber()
         {
+            // Parsing comes before the re-entry guard, so a bad code shows its message even
+            // while a request is in flight. A code such as "0427" is sent as 427.
+            if (!int.TryParse(OTP1 + OTP2 + OTP3 + OTP4, out int otpCode))
+            {
+                await _navigationService.DisplaySnackBarAsync("Failed to parse the OTP");
+                return;
+            }
+            if (!IsButtonEnabled) return;
+            IsButtonEnabled = false;
             try
             {
-                // Parsing comes before the re-entry guard, so a bad code shows its message even
-                // while a request is in flight. A code such as "0427" is sent as 427.
-                if (!int.TryParse(OTP1 + OTP2 + OTP3 + OTP4, out int otpCode))
-                {
-                    await _navigationService.DisplaySnackBarAsync("Failed to parse the OTP");
-                    return;
-                }
-                if (!IsButtonEnabled) return;
-                IsButtonEnabled = false;
                 // A failed confirmation throws into the catch blocks, so the preferences below are
                 // written only after the server accepts the code.
                 await _weldaVioClient.ConfirmPhoneNumberAsync(otpCode, UserID);
@@ -115,10 +115,10 @@ namespace WeldaVio.ViewModels.SignUp
         }
         private async Task ExecuteSendOTPCommand()
         {
+            if (!IsButtonEnabled) return;
+            IsButtonEnabled = false;
             try
             {
-                if (!IsButtonEnabled) return;
-                IsButtonEnabled = false;
                 // The channel is chosen by the caption text: any "@" means email, otherwise phone.
                 // A null caption throws and shows its message.
                 if (caption.Contains("@"))

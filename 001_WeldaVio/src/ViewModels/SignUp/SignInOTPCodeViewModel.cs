@@ -73,12 +73,12 @@ namespace WeldaVio.ViewModels.SignUp
 
         private async Task ConfirmVerificationNumber()
         {
+            // The flag doubles as a re-entry guard, so a second tap while a request is pending
+            // returns at once; the finally block re-enables it on every later path.
+            if (!IsButtonEnabled) return;
+            IsButtonEnabled = false;
             try
             {
-                // The flag doubles as a re-entry guard, so a second tap while a request is pending
-                // returns at once; the finally block re-enables it on every path.
-                if (!IsButtonEnabled) return;
-                IsButtonEnabled = false;
                 // The four boxes are joined as text, so "0","4","2","7" becomes "0427" and parses
                 // to 427; leading zeros are lost before the server sees the code. An empty or
                 // non-digit box fails the parse and shows a message instead of calling the server.
@@ -133,11 +133,10 @@ namespace WeldaVio.ViewModels.SignUp
         /// </summary>
         private async Task ExecuteSendOTPCommand()
         {
+            if (!IsButtonEnabled) return;
+            IsButtonEnabled = false;
             try
             {
-                if (!IsButtonEnabled) return;
-                IsButtonEnabled = false;
-
                 OperationResult operationResult = await _weldaVioClient.AuthenticateAsync(User);
                 if (operationResult.IsSucceeded)
                 {

@@ -144,11 +144,10 @@ namespace WeldaVio.ViewModels.SignUp
 
         private async Task ExecuteNavigateSignInCommand()
         {
+            if (!IsButtonEnabled) return;
+            IsButtonEnabled = false;
             try
             {
-                if (!IsButtonEnabled) return;
-                IsButtonEnabled = false;
-
                 // The checks are recomputed on each tap. An email needs both "@" and "." anywhere
                 // in it, so "a@b." passes; this is not full address validation.
                 IsPasswordEmpty = string.IsNullOrEmpty(Password);
@@ -211,11 +210,10 @@ namespace WeldaVio.ViewModels.SignUp
 
         private async Task ExecuteNavigateSignInGuestCommand()
         {
+            if (!IsButtonEnabled) return;
+            IsButtonEnabled = false;
             try
             {
-                if (!IsButtonEnabled) return;
-                IsButtonEnabled = false;
-
                 // Guest access sends a null user and true as the third argument, where a real
                 // sign-in sends false.
                 await _navigationService.NavigateToAsync(typeof(MainTabbedPage), null, true);

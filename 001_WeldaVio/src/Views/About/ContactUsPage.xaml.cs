@@ -185,8 +185,9 @@ namespace WeldaVio.Views.About
             {
                 await Browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
             }
-            catch
+            catch (System.Exception ex)
             {
+                await DisplaySnackBarAsync(ex.Message);
             }
         }
     }

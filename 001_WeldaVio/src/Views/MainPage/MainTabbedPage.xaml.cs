@@ -241,9 +241,9 @@ public partial class MainTabbedPage : TabbedPage
         {
             await Browser.OpenAsync(new Uri(url), BrowserLaunchMode.SystemPreferred);
         }
-        catch
+        catch (Exception ex)
         {
-
+            await DisplaySnackBarAsync(ex.Message);
         }
     }
 
@@ -662,14 +662,12 @@ public partial class MainTabbedPage : TabbedPage
             {
                 if (AppPreferencesManager.GetTheme() == AppTheme.Dark)
                 {
-                    // The symbol is appended without URL encoding, so a name with spaces or
-                    // ampersands would alter the query string.
-                    webView.Source = $"https://priceapp.example/chart/index.html?theme=dark&symbol=" + symbol;
+                    webView.Source = $"https://priceapp.example/chart/index.html?theme=dark&symbol=" + Uri.EscapeDataString(symbol);
 
                 }
                 else
                 {
-                    webView.Source = $"https://priceapp.example/chart/index.html?theme=light&symbol=" + symbol;
+                    webView.Source = $"https://priceapp.example/chart/index.html?theme=light&symbol=" + Uri.EscapeDataString(symbol);
 
                 }
             });
@@ -701,6 +699,8 @@ public partial class MainTabbedPage : TabbedPage
         }
         catch (Exception er)
         {
+            IsButtonEnabled = true;
+            await DisplaySnackBarAsync(er.Message);
         }
     }
    
@@ -768,7 +768,8 @@ public partial class MainTabbedPage : TabbedPage
         }
         catch (Exception er)
         {
-
+            IsButtonEnabled = true;
+            await DisplaySnackBarAsync(er.Message);
         }
     }
     private void switchTwoFactorAuthentication_StateChanged(object sender, Syncfusion.XForms.Buttons.SwitchStateChangedEventArgs e)
