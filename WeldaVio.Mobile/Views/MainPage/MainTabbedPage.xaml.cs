@@ -46,11 +46,11 @@ public partial class MainTabbedPage : TabbedPage
 
         // The rows are built by the template pieces beside this file.
         RateslistView.ItemTemplate = CreateCenteredLabelTemplate();
-        SymbolslistView.HeaderTemplate = new DataTemplate(LoadDataTemplate);
-        SymbolslistView.ItemTemplate = new DataTemplate(() => new aw().LoadDataTemplate());
+        SymbolslistView.HeaderTemplate = new DataTemplate(LoadQuoteHeaderTemplate);
+        SymbolslistView.ItemTemplate = new DataTemplate(() => new QuoteItemTemplate().LoadDataTemplate());
         AlertslistView.ItemTemplate = new DataTemplate(() => new AlertItemTemplate().LoadDataTemplate());
         AlertslistView.RightSwipeTemplate = DeleteTemplate;
-        NewslistView.ItemTemplate = CreateItemTemplate();
+        NewslistView.ItemTemplate = CreateNewsItemTemplate();
 
         switchDarkMode.IsOn = AppPreferencesManager.GetTheme() == AppTheme.Dark;
         switchBiometricLogin.IsOn = AppPreferencesManager.BiometricLogin;

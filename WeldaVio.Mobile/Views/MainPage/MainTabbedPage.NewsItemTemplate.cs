@@ -9,7 +9,7 @@ namespace WeldaVio.Views.MainPage
 		/// Builds the card used for each list entry; binds to the item's Title and Date properties,
 		/// so items lacking them show empty labels.
 		/// </summary>
-		private static DataTemplate CreateItemTemplate()
+		private static DataTemplate CreateNewsItemTemplate()
 		{
 			// The factory runs once per realized cell, so each item gets its own view tree.
 			return new DataTemplate(() =>

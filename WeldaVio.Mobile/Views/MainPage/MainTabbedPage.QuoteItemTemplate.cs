@@ -6,7 +6,7 @@ namespace WeldaVio.Views.MainPage {
     
     public partial class MainTabbedPage : Xamarin.Forms.TabbedPage {
         
-        private sealed partial class aw {
+        private sealed partial class QuoteItemTemplate {
             
             /// <summary>
             /// Builds one quote row: a fixed-height frame holding a four-column grid (name, bid

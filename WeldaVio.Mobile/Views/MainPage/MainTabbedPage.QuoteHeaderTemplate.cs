@@ -7,7 +7,7 @@ namespace WeldaVio.Views.MainPage
         /// <summary>
         /// Builds the header row with Name, Bid and Ask columns and returns it as an object.
         /// </summary>
-        private object LoadDataTemplate()
+        private object LoadQuoteHeaderTemplate()
         {
             var nameLabel = new Label
             {
