@@ -184,7 +184,7 @@ public class Symbol : INotifyPropertyChanged
         UpdateConvertedPrice(rateId);
     }
 
-    public void RunChartCandleTaskAsync(IWeldaVioClient _weldaVioClient)
+    public void RunChartCandleTask(IWeldaVioClient weldaVioClient)
     {
         MainThread.BeginInvokeOnMainThread(async () =>
         {
@@ -201,7 +201,7 @@ public class Symbol : INotifyPropertyChanged
                 var fromTimeISOFormat = from.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 var toTimeISOFormat = to.ToString("yyyy-MM-ddTHH:mm:ssZ");
                 // Requests one-minute candles for the window.
-                var candleSeries = await _weldaVioClient.ChartCandlesAsync(fromTimeISOFormat, toTimeISOFormat, "1m", Name, 1);
+                var candleSeries = await weldaVioClient.ChartCandlesAsync(fromTimeISOFormat, toTimeISOFormat, "1m", Name, 1);
                 var dataMinimum = double.MaxValue;
 
                 int totalCount = candleSeries.Count();

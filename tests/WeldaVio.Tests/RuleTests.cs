@@ -114,10 +114,10 @@ public class RuleTests
     [Fact]
     public void Feed_dates_are_read_as_new_york_time()
     {
-        Assert.Equal(new DateTime(2026, 12, 14, 14, 30, 0, DateTimeKind.Utc), MainViewModel.ConvertToUtc("Mon, 14 Dec 2026 09:30:00 EST").ToUniversalTime());
-        Assert.Equal(new DateTime(2026, 6, 15, 13, 30, 0, DateTimeKind.Utc), MainViewModel.ConvertToUtc("Mon, 15 Jun 2026 09:30:00 EDT").ToUniversalTime());
-        Assert.Equal(DateTime.MinValue, MainViewModel.ConvertToUtc("yesterday"));
-        Assert.Equal(DateTime.MinValue, MainViewModel.ConvertToUtc(null));
+        Assert.Equal(new DateTime(2026, 12, 14, 14, 30, 0, DateTimeKind.Utc), MainViewModel.ConvertToLocalTime("Mon, 14 Dec 2026 09:30:00 EST").ToUniversalTime());
+        Assert.Equal(new DateTime(2026, 6, 15, 13, 30, 0, DateTimeKind.Utc), MainViewModel.ConvertToLocalTime("Mon, 15 Jun 2026 09:30:00 EDT").ToUniversalTime());
+        Assert.Equal(DateTime.MinValue, MainViewModel.ConvertToLocalTime("yesterday"));
+        Assert.Equal(DateTime.MinValue, MainViewModel.ConvertToLocalTime(null));
     }
 
     [Fact]

@@ -72,9 +72,8 @@ namespace WeldaVio.ViewModels.Main
             NewsItems = new ObservableCollection<RssFeedItem>();
             NewsDictionary = new ConcurrentDictionary<string, RssFeedItem>();
             ItemsDictionary = new ConcurrentDictionary<long, Symbol>();
-            string _hubUrl = AppSettings.HubUrl;
             _hubConnection = new HubConnectionBuilder()
-                    .WithUrl(_hubUrl)
+                    .WithUrl(AppSettings.HubUrl)
                     .WithAutomaticReconnect().Build();
                 _hubConnection.On("ReceivePriceUpdate",
                     (Item item) => Device.InvokeOnMainThreadAsync(() =>
@@ -99,7 +98,7 @@ namespace WeldaVio.ViewModels.Main
                                 // The chart task is started without awaiting it, so the price
                                 // handler returns immediately and no chart failure can reach this
                                 // catch.
-                                symbol.RunChartCandleTaskAsync(_weldaVioClient);
+                                symbol.RunChartCandleTask(_weldaVioClient);
                             }
                             else
                             {
@@ -179,8 +178,7 @@ namespace WeldaVio.ViewModels.Main
                             // duplicate.
                             if (alert == null&&itemAlert.UserId == ApplicationUser.Id)
                             {
-                                var a = new Alert(itemAlert, Rates.FirstOrDefault(x => x.Id == itemAlert.RateId), SymbolItems.FirstOrDefault(x => x.Id == itemAlert.ItemId));
-                                AlertItems.Add(a);
+                                AlertItems.Add(new Alert(itemAlert, Rates.FirstOrDefault(x => x.Id == itemAlert.RateId), SymbolItems.FirstOrDefault(x => x.Id == itemAlert.ItemId)));
                             }
                         }
                         catch
@@ -189,7 +187,7 @@ namespace WeldaVio.ViewModels.Main
                     }));
 
                 _hubConnection.On("DeleteAlert",
-                    (SDK.Alert alert) => Device.InvokeOnMainThreadAsync(() =>
+                    (SDK.Alert itemAlert) => Device.InvokeOnMainThreadAsync(() =>
                     {
                         try
                         {
@@ -198,11 +196,11 @@ namespace WeldaVio.ViewModels.Main
                                 return;
                             }
 
-                            var alerty = AlertItems.FirstOrDefault(x => x.ID == alert.Id);
+                            var alert = AlertItems.FirstOrDefault(x => x.ID == itemAlert.Id);
 
-                            if (alerty != null)
+                            if (alert != null)
                             {
-                                AlertItems.Remove(alerty);
+                                AlertItems.Remove(alert);
                             }
                         }
                         catch
@@ -510,9 +508,9 @@ namespace WeldaVio.ViewModels.Main
             }
         }
 
-        public static DateTime ConvertToUtc(string dateString)
+        public static DateTime ConvertToLocalTime(string dateString)
         {
-            var localDateTime = DateTime.MinValue;
+            var easternDateTime = DateTime.MinValue;
 
             try
             {
@@ -520,16 +518,14 @@ namespace WeldaVio.ViewModels.Main
                 // Drops the last four characters, a space and a three-letter zone suffix, so the
                 // rest matches the format exactly. A string shorter than four characters, or a
                 // null one, throws here and falls through to the catch.
-                localDateTime =
+                easternDateTime =
                     DateTime.ParseExact(dateString.Remove(dateString.Length - 4), format,
                         CultureInfo.InvariantCulture);
 
                 // Returns the parsed wall-clock time converted into the device's local zone. If
-                // parsing or the zone lookup throws, the catch returns whatever localDateTime
+                // parsing or the zone lookup throws, the catch returns whatever easternDateTime
                 // holds at that point: DateTime.MinValue if parsing failed, or the unconverted
                 // parsed value if only the conversion failed.
-                var offsetMinutesString = dateString.Substring(dateString.Length - 3);
-
                 // The feed's times are read as New York wall-clock time, whatever suffix they
                 // carry. The zone id is the IANA form, so this relies on the platform resolving
                 // IANA names.
@@ -537,13 +533,13 @@ namespace WeldaVio.ViewModels.Main
 
                 // Converting through UTC first lets daylight-saving rules for New York apply
                 // before the shift into the device's zone.
-                var easternUtc = TimeZoneInfo.ConvertTimeToUtc(localDateTime, easternTimeZone);
+                var easternUtc = TimeZoneInfo.ConvertTimeToUtc(easternDateTime, easternTimeZone);
 
                 return TimeZoneInfo.ConvertTimeFromUtc(easternUtc, TimeZoneInfo.Local);
             }
             catch
             {
-                return localDateTime;
+                return easternDateTime;
             }
         }
 
@@ -668,7 +664,7 @@ namespace WeldaVio.ViewModels.Main
 
                                     item.Link = newsItem["link"]?.InnerText;
 
-                                    item.PubDate = ConvertToUtc(newsItem["pubDate"]?.InnerText);
+                                    item.PubDate = ConvertToLocalTime(newsItem["pubDate"]?.InnerText);
 
                                     // News items are de-duplicated by title across fetches, so a
                                     // repeated poll only adds new headlines. An item without a
@@ -699,7 +695,7 @@ namespace WeldaVio.ViewModels.Main
             }
         }
 
-        public void GetRssFeedAsync()
+        public void StartRssFeedPolling()
         {
             // Runs for as long as the process lives, fetching every 60 seconds. Each failure is
             // reported by FetchNews itself, so the loop keeps going.
@@ -728,7 +724,7 @@ namespace WeldaVio.ViewModels.Main
                     ItemsDictionary.TryAdd(symbol.Id, symbol);
 
 
-                    symbol.RunChartCandleTaskAsync(_weldaVioClient);
+                    symbol.RunChartCandleTask(_weldaVioClient);
                 }
             }
             catch (ApiException<OperationResult> ex)
@@ -1032,24 +1028,19 @@ private void PlaySound()
                 player = CrossSimpleAudioPlayer.Current;
                 player.Volume = 1.0f; // Output volume from 0 to 1f
 
-                if (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.Android || Device.RuntimePlatform == Device.iOS)
                 {
                     var assembly = typeof(Views.MainPage.MainTabbedPage).GetTypeInfo().Assembly;
-
-                    Stream audioStream = null;
 
                     // The sound is read from a resource embedded in the same assembly as
                     // MainTabbedPage, so the resource name must match that assembly's default
                     // namespace and the file name.
-                    audioStream = assembly.GetManifestResourceStream("WeldaVio.Mobile.ring.wav");
-
-                    player.Load(audioStream);
+                    player.Load(assembly.GetManifestResourceStream("WeldaVio.Mobile.ring.wav"));
                     player.Play();
                 }
-                else if (Device.RuntimePlatform == "iOS" || Device.RuntimePlatform == "UWP")
+                else if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.UWP)
                 {
-                    var path = "ring.wav";
-                    player.Load(path);
+                    player.Load("ring.wav");
                     player.Play();
                 }
             }

@@ -131,11 +131,11 @@ public partial class MainTabbedPage : TabbedPage
         }
 
 
-        var f = obj as Symbol;
+        var symbol = obj as Symbol;
 
         // Both sides of the or test the name, so only the name is matched, case-insensitively with
         // ToLower. A null Name, or an item that is not a Symbol, throws here.
-        if ((f.Name.ToLower().Contains(quotesSearchBar.Text.ToLower())) || (f.Name.ToLower().Contains(quotesSearchBar.Text.ToLower())))
+        if ((symbol.Name.ToLower().Contains(quotesSearchBar.Text.ToLower())) || (symbol.Name.ToLower().Contains(quotesSearchBar.Text.ToLower())))
         {
             return true;
         }
@@ -150,11 +150,11 @@ public partial class MainTabbedPage : TabbedPage
         {
             PhoneDialer.Open("+10000000001");
         }
-        catch (ArgumentNullException anEx)
+        catch (ArgumentNullException)
         {
             await DisplaySnackBarAsync("Number was null or white space.");
         }
-        catch (FeatureNotSupportedException ex)
+        catch (FeatureNotSupportedException)
         {
             await DisplaySnackBarAsync("Phone Dialer is not supported on this device.");
         }
@@ -290,7 +290,7 @@ public partial class MainTabbedPage : TabbedPage
     {
         if (e.NewValue == true)
         {
-            AppPreferencesManager.Theme = "Dark";
+            AppPreferencesManager.Theme = AppPreferencesManager.DarkTheme;
 
             if (Xamarin.Forms.Application.Current is App app)
             {
@@ -321,7 +321,7 @@ public partial class MainTabbedPage : TabbedPage
         }
         else
         {
-            AppPreferencesManager.Theme = "light";
+            AppPreferencesManager.Theme = AppPreferencesManager.LightTheme;
             if (Xamarin.Forms.Application.Current is App app)
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -414,13 +414,13 @@ public partial class MainTabbedPage : TabbedPage
         {
             PhoneDialer.Open("+10000000001");
         }
-        catch (ArgumentNullException anEx)
+        catch (ArgumentNullException)
         {
             await DisplaySnackBarAsync("Number was null or white space.");
             Vibrate();
 
         }
-        catch (FeatureNotSupportedException ex)
+        catch (FeatureNotSupportedException)
         {
             await DisplaySnackBarAsync("Phone Dialer is not supported on this device.");
             Vibrate();
@@ -438,13 +438,13 @@ public partial class MainTabbedPage : TabbedPage
         {
             PhoneDialer.Open("+10000000002");
         }
-        catch (ArgumentNullException anEx)
+        catch (ArgumentNullException)
         {
             await DisplaySnackBarAsync("Number was null or white space.");
             Vibrate();
 
         }
-        catch (FeatureNotSupportedException ex)
+        catch (FeatureNotSupportedException)
         {
             await DisplaySnackBarAsync("Phone Dialer is not supported on this device.");
             Vibrate();
@@ -491,13 +491,13 @@ public partial class MainTabbedPage : TabbedPage
         {
             PhoneDialer.Open("+10000000003");
         }
-        catch (ArgumentNullException anEx)
+        catch (ArgumentNullException)
         {
             await DisplaySnackBarAsync("Number was null or white space.");
             Vibrate();
 
         }
-        catch (FeatureNotSupportedException ex)
+        catch (FeatureNotSupportedException)
         {
             await DisplaySnackBarAsync("Phone Dialer is not supported on this device.");
             Vibrate();
@@ -538,11 +538,11 @@ public partial class MainTabbedPage : TabbedPage
         }
 
 
-        var f = obj as RssFeedItem;
+        var newsItem = obj as RssFeedItem;
 
         // Matches on title or description; a null Title or Description throws
         // NullReferenceException.
-        if ((f.Title.ToLower().Contains(newsSearchBar.Text.ToLower())) || (f.Description.ToLower().Contains(newsSearchBar.Text.ToLower())))
+        if ((newsItem.Title.ToLower().Contains(newsSearchBar.Text.ToLower())) || (newsItem.Description.ToLower().Contains(newsSearchBar.Text.ToLower())))
         {
             return true;
         }
@@ -601,7 +601,7 @@ public partial class MainTabbedPage : TabbedPage
         IsButtonEnabled = true;
 
     }
-    bool flag;
+    bool appeared;
     protected override async void OnAppearing()
     {
         base.OnAppearing();
@@ -609,10 +609,10 @@ public partial class MainTabbedPage : TabbedPage
         
         // Everything from here on runs only on the first appearance; the chart setup above runs
         // every time but is itself guarded by initialized.
-        if (flag)
+        if (appeared)
             return;
 
-        flag = true;
+        appeared = true;
 
         try
         {
@@ -796,8 +796,7 @@ public partial class MainTabbedPage : TabbedPage
 
     private void OnCurrentPageChanged(object sender, EventArgs e)
     {
-        var currentPage = CurrentPage;
-        if (currentPage == this.FindByName<ContentPage>("NEWSPage"))
+        if (CurrentPage == this.FindByName<ContentPage>("NEWSPage"))
         {
             // Each tab loads its data only on the first visit; later visits show what was fetched
             // then, and a failed first load is not retried because the flag is set before the
@@ -806,9 +805,9 @@ public partial class MainTabbedPage : TabbedPage
                 return;
             newsLoaded= true;
             // Not awaited, so exceptions from the feed fetch are not observed here.
-            MainViewModel.GetRssFeedAsync();
+            MainViewModel.StartRssFeedPolling();
         }
-        else if (currentPage == this.FindByName<ContentPage>("AlertsPage"))
+        else if (CurrentPage == this.FindByName<ContentPage>("AlertsPage"))
         {
             if (alertsLoaded)
                 return;
