@@ -38,7 +38,7 @@ namespace WeldaVio
             // Merged on its own too: the indexer that the code reads colours with does not look
             // into a theme's Source.
             Resources.MergedDictionaries.Add(new DefaultTheme());
-            Resources.MergedDictionaries.Add(theme == AppTheme.Dark ? new DarkTheme() : (ResourceDictionary)new LightTheme());
+            Resources.MergedDictionaries.Add(theme == AppTheme.Dark ? new DarkTheme() : new LightTheme());
         }
 
         public T GetResourceValue<T>(string key) =>

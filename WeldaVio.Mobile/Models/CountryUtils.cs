@@ -13,16 +13,16 @@ public static class CountryUtils
     /// </summary>
     public static List<RegionInfo> GetCountriesByIso3166()
     {
-        var lstCountryNames = new List<RegionInfo>();
-        foreach (var getCultureInfo in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
+        var regions = new List<RegionInfo>();
+        foreach (var culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
         {
-            var r = new RegionInfo(getCultureInfo.Name);
-            if (!lstCountryNames.Any(p => p.Name == r.Name))
+            var region = new RegionInfo(culture.Name);
+            if (!regions.Any(p => p.Name == region.Name))
             {
-                lstCountryNames.Add(r);
+                regions.Add(region);
             }
         }
-        return lstCountryNames.OrderBy(p => p.EnglishName).ToList();
+        return regions.OrderBy(p => p.EnglishName).ToList();
     }
 
     public static CountryModel GetCountryModelByName(string countryName)

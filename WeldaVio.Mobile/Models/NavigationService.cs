@@ -84,8 +84,7 @@ public class NavigationService : INavigationService
             // 0 and the main page stay. With stack [root, A, B, main], A and B are removed.
             for (var i = navigations.Count - 2; i >= 1; i--)
             {
-                var page = navigations[i];
-                Application.Current.MainPage.Navigation.RemovePage(page);
+                Application.Current.MainPage.Navigation.RemovePage(navigations[i]);
             }
         }
         catch (Exception ex)

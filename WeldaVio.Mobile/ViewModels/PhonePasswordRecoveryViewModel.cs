@@ -149,13 +149,13 @@ namespace WeldaVio.ViewModels
             var phoneNumberUtil = PhoneNumberUtil.GetInstance();
             try
             {
-                var Number = phoneNumberUtil.Parse(PhoneNumber, null);
-                var isValidNumber = phoneNumberUtil.IsValidNumber(Number);
+                var number = phoneNumberUtil.Parse(PhoneNumber, null);
+                var isValidNumber = phoneNumberUtil.IsValidNumber(number);
                 if (isValidNumber)
                 {
                     // Stores the international form of a valid number, for example "+44 20 7946
                     // 0958".
-                    formattedNumber = phoneNumberUtil.Format(Number, PhoneNumberFormat.INTERNATIONAL);
+                    formattedNumber = phoneNumberUtil.Format(number, PhoneNumberFormat.INTERNATIONAL);
                 }
                 return isValidNumber;
             }

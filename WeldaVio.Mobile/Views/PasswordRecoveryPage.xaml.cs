@@ -1,3 +1,6 @@
+using Autofac;
+using WeldaVio.Models;
+using WeldaVio.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,7 +16,7 @@ namespace WeldaVio.Views {
         public PasswordRecoveryPage() {
             // BindingContext is set before InitializeComponent, so the XAML command bindings find
             // their source at once.
-            BindingContext = Autofac.ResolutionExtensions.Resolve<WeldaVio.ViewModels.PasswordRecoveryViewModel>(WeldaVio.Models.IoCContainer.Container);
+            BindingContext = IoCContainer.Container.Resolve<PasswordRecoveryViewModel>();
             InitializeComponent();
         }
     }

@@ -95,7 +95,7 @@ namespace WeldaVio.ViewModels.Main
         private void ExecuteNavigateWhatsappCommand()
         {
             // WhatsApp deep link URI scheme
-            OpenLink($"{"https://api.whatsapp.com/send?phone=" + "971500000000" + "&text=" + "I"+"%20" + "want" + "%20" + "help" + "%20" + "about" + "%20" + Uri.EscapeDataString(SelectedSymbol.Name) + "&source=mobileApp&data=" + Uri.EscapeDataString(SelectedSymbol.Name) + "\r\n"}");
+            OpenLink("https://api.whatsapp.com/send?phone=971500000000&text=I%20want%20help%20about%20" + Uri.EscapeDataString(SelectedSymbol.Name) + "&source=mobileApp&data=" + Uri.EscapeDataString(SelectedSymbol.Name) + "\r\n");
         }
 
         private void ExecuteNavigateShopCommand()

@@ -101,7 +101,7 @@ namespace WeldaVio.Views.About
         /// </summary>
         private async void PerformiOSSpecificActionAsync()
         {
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 await DisplaySnackBarAsync("Copied to clipboard");
             }
@@ -160,8 +160,7 @@ namespace WeldaVio.Views.About
 
             // The snackbar is shown on the application's main page rather than this page, so it
             // appears even when this page is pushed inside another navigation stack.
-            Page page = Application.Current.MainPage;
-            await page.DisplaySnackBarAsync(options);
+            await Application.Current.MainPage.DisplaySnackBarAsync(options);
         }
 
         /// <summary>
