@@ -97,9 +97,8 @@ namespace WeldaVio.ViewModels.SignUp
                     // Remember-me is read from the sign-in screen that opened this one, so that
                     // instance must still hold the user's choice.
                     AppPreferencesManager.RememberMe = SignInViewModel.RememberMe;
-                    // Both branches yield an empty string, so the stored password is cleared
-                    // whatever remember-me says.
-                    AppPreferencesManager.Password = SignInViewModel.RememberMe ? string.Empty : string.Empty;
+                    // The stored password is cleared whatever remember-me says.
+                    AppPreferencesManager.Password = string.Empty;
                     // The token is stored unconditionally here, unlike the direct sign-in path,
                     // which stores it only when remember-me is set.
                     AppPreferencesManager.Token = result.TokenResult.Token;

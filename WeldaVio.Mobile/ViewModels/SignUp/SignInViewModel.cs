@@ -181,7 +181,7 @@ namespace WeldaVio.ViewModels.SignUp
                     {
                         AppPreferencesManager.Username = loginModel.Email;
                         AppPreferencesManager.RememberMe = RememberMe;
-                        AppPreferencesManager.Password = RememberMe ? string.Empty : string.Empty;
+                        AppPreferencesManager.Password = string.Empty;
                         // The token is kept only when remember-me is set; otherwise an empty token
                         // is stored.
                         AppPreferencesManager.Token =  RememberMe ? operationResult.TokenResult.Token : string.Empty;

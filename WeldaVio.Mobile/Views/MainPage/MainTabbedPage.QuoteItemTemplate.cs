@@ -25,7 +25,7 @@ namespace WeldaVio.Views.MainPage {
                 ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("Chart", chart);
                 // StyleId is filled from the registered name only when nothing set it already, so
                 // an earlier explicit StyleId is kept.
-                if ((chart.StyleId == null)) {
+                if (chart.StyleId == null) {
                     chart.StyleId = "Chart";
                 }
 
